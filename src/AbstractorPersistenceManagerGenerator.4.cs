@@ -1,0 +1,374 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using Minonex.ORM.Base;
+using System.CodeDom;
+using System.Data;
+using Minonex.Data;
+
+namespace Minonex.ORM.Service
+{
+    internal abstract partial class AbstractorPersistenceManagerGenerator : IPersistenceManagerGenerator
+    {
+        /// <summary>
+        /// 生成带选项的FindByPrimarykey
+        /// </summary>
+        /// <returns></returns>
+        private CodeMemberMethod GenerateFindByPrimaryKeyWithOption()
+        {
+            // 生成 FindByPrimaryKey
+            CodeMemberMethod prp = new CodeMemberMethod();
+            prp.Name = "FindByPrimaryKey";
+            // Final makes the generated method non-virtual.
+            prp.Attributes = MemberAttributes.Public | MemberAttributes.Final;
+            prp.ReturnType = new CodeTypeReference(typeof(Boolean));
+            //参数 
+            string name = meta.EntityType.Name;
+            // Builds the parameter name by lowercasing only the first character of the entity type
+            // name, so "Order" becomes "order". An empty type name would throw on name[0].
+            string name2 = name[0].ToString().ToLower();
+            name = name.Remove(0, 1);
+            name = name2 + name;
+            prp.Parameters.Add(new CodeParameterDeclarationExpression(meta.EntityType, name));
+            prp.Parameters.Add(new CodeParameterDeclarationExpression("PersistOptions", "option"));
+            // 转发到标准的FindByPrimaryKey
+            prp.Statements.Add(new CodeSnippetStatement("\t\t\tFindByPrimaryKey(" + name + ");"));
+            // if (option==PersistOptions.IncludeChildren) this.GetChildren(entity)
+            CodeConditionStatement c1 = new CodeConditionStatement();
+            c1.Condition = new CodeSnippetExpression("option==PersistOptions.IncludeChildren");
+            c1.TrueStatements.Add(new CodeSnippetStatement("\t\t\t    this.GetChildren(" + name + ");"));
+            prp.Statements.Add(c1);
+            // if (option==PersistOptions.IncludeReference) this.GetReference(entity)
+            CodeConditionStatement c2 = new CodeConditionStatement();
+            c2.Condition = new CodeSnippetExpression("option==PersistOptions.IncludeReference");
+            c2.TrueStatements.Add(new CodeSnippetStatement("\t\t\t    this.GetReference(" + name + ");"));
+            prp.Statements.Add(c2);
+            // if (option==PersistOptions.Full) this.GetChildren(entity) this.GetReference
+            CodeConditionStatement c3 = new CodeConditionStatement();
+            c3.Condition = new CodeSnippetExpression("option==PersistOptions.Full");
+            // Full does both loads, children first and then references. Since the three tests
+            // compare one value, at most one of these ifs runs.
+            c3.TrueStatements.Add(new CodeSnippetStatement("\t\t\t    this.GetChildren(" + name + ");"));
+            c3.TrueStatements.Add(new CodeSnippetStatement("\t\t\t    this.GetReference(" + name + ");"));
+            prp.Statements.Add(c3);
+            //return true
+            CodeMethodReturnStatement mr = new CodeMethodReturnStatement(new CodePrimitiveExpression(true));
+            prp.Statements.Add(mr);
+
+            return prp;
+        }
+
+        /// <summary>
+        /// 生成查询实体集合方法
+        /// </summary>
+        /// <returns></returns>
+        private CodeMemberMethod GenerateQueryObjects()
+        {
+            string returnTypeName = "EntityList<" + meta.EntityType.Name + ">";
+
+            // method definition
+            CodeMemberMethod mem = new CodeMemberMethod();
+            mem.Name = "QueryObjects";
+            mem.Attributes = MemberAttributes.Public | MemberAttributes.Final;
+            mem.ReturnType = new CodeTypeReference(returnTypeName);
+            // Local names come from ClassName with its first letter lowercased. The list is that
+            // name plus "EntityList", so "Customer" gives "customer" and "customerEntityList".
+            string s = meta.ClassName; string s2 = s[0].ToString().ToLower(); s = s.Remove(0, 1); s = s2 + s;
+            // variable statement
+            string entityListName = s + "EntityList";
+            CodeObjectCreateExpression oce = new CodeObjectCreateExpression(returnTypeName);
+            CodeVariableDeclarationStatement vd = new CodeVariableDeclarationStatement(returnTypeName, entityListName, oce);
+            mem.Statements.Add(vd);
+            //--------------------------
+
+            string cmdText = "";
+            // With CommandType.Text the SELECT text is generated now and baked into the emitted
+            // method as a literal. Otherwise a stored procedure name is used instead.
+            if (ApplicationConfiguration.CommandType == CommandType.Text)
+            {
+                SqlStruct ss = GetSqlGenerator().GenerateSql(meta.EntityType,
+                    OperationType.SimpleSelect, null);
+                cmdText = ss.SqlString;
+            }
+            else
+            {
+                // Procedure name pattern is "sp_" + MapTable + "_" + operation, so a MapTable of
+                // "Orders" gives "sp_Orders_SimpleSelect".
+                cmdText = "sp_" + meta.MapTable + "_" + OperationType.SimpleSelect.ToString();
+            }
+            //========================
+            // variable statement<cmdText>
+            CodeVariableDeclarationStatement cmdvd = new CodeVariableDeclarationStatement("System.String", "cmdText", new CodePrimitiveExpression(cmdText));
+            mem.Statements.Add(cmdvd);
+            // open connection
+            CodeMethodInvokeExpression exp = new CodeMethodInvokeExpression(
+                new CodeThisReferenceExpression(),
+                "Open");
+            // The connection is opened before ExecuteReader and closed after the reader, and only
+            // when autoClose is set in the generated class.
+            mem.Statements.Add(exp);
+            // IDataReader reader = dao.ExecuteReader(CommandType.Text,cmdText,null);
+            CodeVariableDeclarationStatement dataReaderVD = new CodeVariableDeclarationStatement(typeof(IDataReader), "reader",
+                new CodeMethodInvokeExpression(new CodeMethodReferenceExpression(
+                new CodeVariableReferenceExpression("dao"), "ExecuteReader"),
+                new CodeSnippetExpression("CommandType." + ApplicationConfiguration.CommandType.ToString()),
+                new CodeVariableReferenceExpression("cmdText"), new CodePrimitiveExpression(null)
+                ));
+            mem.Statements.Add(dataReaderVD);
+            // JumpToLabel标签
+            CodeLabeledStatement label = new CodeLabeledStatement("JumpToLabel");
+            // Together, the label, the if(reader.Read()) and the goto at the end of its true
+            // branch form a loop. Each row read jumps back here, and the first false from Read
+            // falls through to reader.Close().
+            mem.Statements.Add(label);
+            // if(reader.Read())
+            CodeConditionStatement condStat = new CodeConditionStatement();
+            //dr.Read();
+            CodeExpression readExp = new CodeMethodInvokeExpression(new CodeVariableReferenceExpression("reader"), "Read", new CodeExpression[] { });
+            condStat.Condition = readExp;
+            // ***** object value <entity>=new Entity();
+            CodeObjectCreateExpression code01 = new CodeObjectCreateExpression(meta.EntityType);
+            // A new entity is declared inside the loop body, so every row adds a distinct object
+            // to the list rather than overwriting one instance.
+            CodeVariableDeclarationStatement code02 = new CodeVariableDeclarationStatement(meta.EntityType, s, code01);
+            condStat.TrueStatements.Add(code02);
+            // 读取对象
+            CodeStatement[] cs = GenerateReadEntity(s);
+            foreach (CodeStatement cstat in cs)
+            {
+                condStat.TrueStatements.Add(cstat);
+            }
+            // entitylist.add(entity)
+            CodeExpression addTheRow = new CodeMethodInvokeExpression(
+                new CodeMethodReferenceExpression(new CodeVariableReferenceExpression(entityListName), "Add"), new CodeVariableReferenceExpression(s));
+            condStat.TrueStatements.Add(addTheRow);
+            // goto JumpTolabel;
+            CodeGotoStatement cgs = new CodeGotoStatement("JumpToLabel");
+            condStat.TrueStatements.Add(cgs);
+            // reader add condState 
+            mem.Statements.Add(condStat);
+            // reader.close();
+            CodeExpression closeDataReader = new CodeMethodInvokeExpression(new CodeVariableReferenceExpression("reader"), "Close", new CodeExpression[] { });
+            mem.Statements.Add(closeDataReader);
+            // if(autoClose) this.Close();
+            CodeConditionStatement ccstat = new CodeConditionStatement();
+            ccstat.Condition = new CodeSnippetExpression("autoClose");
+            CodeExpression closeCon = new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), "Close");
+            ccstat.TrueStatements.Add(closeCon);
+            mem.Statements.Add(ccstat);
+
+            // return
+            CodeMethodReturnStatement mrs = new CodeMethodReturnStatement(new CodeVariableReferenceExpression(entityListName));
+            mem.Statements.Add(mrs);
+
+            return mem;
+        }
+
+        /// <summary>
+        ///  重载带where filter的queryObjects
+        /// </summary>
+        /// <returns></returns>
+        private CodeMemberMethod GenerateQueryObjectsWithFilter()
+        {
+            string returnTypeName = "EntityList<" + meta.EntityType.Name + ">";
+
+            // method definition
+            CodeMemberMethod mem = new CodeMemberMethod();
+            mem.Name = "QueryObjects";
+            mem.Attributes = MemberAttributes.Public | MemberAttributes.Final;
+            mem.ReturnType = new CodeTypeReference(returnTypeName);
+            string s = meta.ClassName; string s2 = s[0].ToString().ToLower(); s = s.Remove(0, 1); s = s2 + s;
+            string entityListName = s + "EntityList";
+            // parameters
+            mem.Parameters.Add(new CodeParameterDeclarationExpression("System.String", "filter"));
+            mem.Parameters.Add(new CodeParameterDeclarationExpression("Minonex.Data.QueryParameterCollection", "qpc"));
+            // variable statement
+            CodeObjectCreateExpression oce = new CodeObjectCreateExpression(returnTypeName);
+            CodeVariableDeclarationStatement vd = new CodeVariableDeclarationStatement(returnTypeName, entityListName, oce);
+            mem.Statements.Add(vd);
+            //--------------------------
+            SqlStruct ss = GetSqlGenerator().GenerateSql(meta.EntityType,
+                OperationType.SimpleSelect, null);
+            // variable statement<cmdText>
+            CodeVariableDeclarationStatement cmdvd = new CodeVariableDeclarationStatement("System.String", "cmdText", new CodePrimitiveExpression(ss.SqlString));
+            mem.Statements.Add(cmdvd);
+            // if(!filter.Trim().Equals(""))
+            CodeConditionStatement whereCS = new CodeConditionStatement();
+            // The null test comes before Trim so that a null filter skips the WHERE clause instead
+            // of throwing. An empty or whitespace-only filter also leaves cmdText unchanged.
+            whereCS.Condition = new CodeSnippetExpression("(!object.Equals(filter, null)) &&(! filter.Trim().Equals(\"\"))");
+
+            // Only for Oracle, these statements are placed at the start of the WHERE branch so
+            // that "@" markers in the filter become ":" before the filter is appended. They run
+            // only when qpc is not null.
+            if (dbType == DatabaseType.Oracle)
+            {
+                
+                CodeConditionStatement pramCS = new CodeConditionStatement();
+                pramCS.Condition = new CodeSnippetExpression("!object.Equals(qpc, null)");
+                pramCS.TrueStatements.Add(new CodeSnippetStatement("\t\t\t\t\tfilter=filter.Replace(\"@\", \":\");"));
+                CodeIterationStatement forI = new CodeIterationStatement();
+                forI.InitStatement = new CodeVariableDeclarationStatement(typeof(System.Int32), "i", new CodePrimitiveExpression(0));
+                forI.TestExpression = new CodeSnippetExpression("i < qpc.Count");
+                //，i++
+                forI.IncrementStatement = new CodeAssignStatement(new CodeVariableReferenceExpression("i"),
+                                                                  new CodeSnippetExpression("i+1"));
+                forI.Statements.Add(new CodeSnippetStatement("\t\t\t\t\t\tqpc[i].ParameterName.Replace(\"@\", \"\");"));
+
+                pramCS.TrueStatements.Add(forI);
+                whereCS.TrueStatements.Add( pramCS);
+            }
+
+            // The builder starts from the generated SELECT, then appends " WHERE " and the filter
+            // text. For example, "SELECT ... FROM T" becomes "SELECT ... FROM T WHERE Id=@Id".
+            CodeVariableDeclarationStatement soelution = new CodeVariableDeclarationStatement("System.Text.StringBuilder", "builder",
+                new CodeObjectCreateExpression(typeof(System.Text.StringBuilder), new CodeVariableReferenceExpression("cmdText")));
+            whereCS.TrueStatements.Add(soelution);
+            CodeExpression add1 = new CodeMethodInvokeExpression(new CodeVariableReferenceExpression("builder"), "Append", new CodePrimitiveExpression(" WHERE "));
+            whereCS.TrueStatements.Add(add1);
+            // The filter is inserted verbatim into the SQL text. Values are meant to travel in qpc
+            // as parameters.
+            CodeExpression add2 = new CodeMethodInvokeExpression(new CodeVariableReferenceExpression("builder"), "Append", new CodeArgumentReferenceExpression("filter"));
+            whereCS.TrueStatements.Add(add2);
+            CodeAssignStatement sss = new CodeAssignStatement(new CodeVariableReferenceExpression("cmdText"),
+                new CodeMethodInvokeExpression(new CodeVariableReferenceExpression("builder"), "ToString"));
+            whereCS.TrueStatements.Add(sss);
+            mem.Statements.Add(whereCS);
+            // open connection
+            CodeMethodInvokeExpression exp = new CodeMethodInvokeExpression(
+                new CodeThisReferenceExpression(),
+                "Open");
+            mem.Statements.Add(exp);
+            // IDataReader reader = dao.ExecuteReader(cmdText,qpc);
+            CodeVariableDeclarationStatement dataReaderVD = new CodeVariableDeclarationStatement(typeof(IDataReader), "reader",
+                new CodeMethodInvokeExpression(new CodeMethodReferenceExpression(
+                new CodeVariableReferenceExpression("dao"), "ExecuteReader"),
+                new CodeVariableReferenceExpression("cmdText"), new CodeArgumentReferenceExpression("qpc")
+                ));
+            // This call passes cmdText and qpc without a CommandType argument, unlike the
+            // parameterless QueryObjects.
+            mem.Statements.Add(dataReaderVD);
+            // JumpToLabel标签
+            CodeLabeledStatement label = new CodeLabeledStatement("JumpToLabel");
+            mem.Statements.Add(label);
+            // if(reader.Read())
+            CodeConditionStatement condStat = new CodeConditionStatement();
+            //dr.Read();
+            CodeExpression readExp = new CodeMethodInvokeExpression(new CodeVariableReferenceExpression("reader"), "Read", new CodeExpression[] { });
+            condStat.Condition = readExp;
+            // ***** object value <entity>=new Entity();
+            CodeObjectCreateExpression code01 = new CodeObjectCreateExpression(meta.EntityType);
+            CodeVariableDeclarationStatement code02 = new CodeVariableDeclarationStatement(meta.EntityType, s, code01);
+            condStat.TrueStatements.Add(code02);
+            // 读取对象
+            CodeStatement[] cs = GenerateReadEntity(s);
+            foreach (CodeStatement cstat in cs)
+            {
+                condStat.TrueStatements.Add(cstat);
+            }
+            // entitylist.add(entity)
+            CodeExpression addTheRow = new CodeMethodInvokeExpression(
+                new CodeMethodReferenceExpression(new CodeVariableReferenceExpression(entityListName), "Add"), new CodeVariableReferenceExpression(s));
+            condStat.TrueStatements.Add(addTheRow);
+            // goto JumpTolabel;
+            CodeGotoStatement cgs = new CodeGotoStatement("JumpToLabel");
+            condStat.TrueStatements.Add(cgs);
+            // reader add condState 
+            mem.Statements.Add(condStat);
+            // reader.close();
+            CodeExpression closeDataReader = new CodeMethodInvokeExpression(new CodeVariableReferenceExpression("reader"), "Close", new CodeExpression[] { });
+            mem.Statements.Add(closeDataReader);
+            // if(autoClose) this.Close();
+            CodeConditionStatement ccstat = new CodeConditionStatement();
+            ccstat.Condition = new CodeSnippetExpression("autoClose");
+            CodeExpression closeCon = new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), "Close");
+            ccstat.TrueStatements.Add(closeCon);
+            mem.Statements.Add(ccstat);
+
+            // return
+            CodeMethodReturnStatement mrs = new CodeMethodReturnStatement(new CodeVariableReferenceExpression(entityListName));
+            mem.Statements.Add(mrs);
+
+            return mem;
+        }
+
+        /// <summary>
+        /// 根据sql语句查询，重载带where filter的queryObjects
+        /// </summary>
+        /// <returns></returns>
+        private CodeMemberMethod GenerateQueryObjectsWithSql()
+        {
+            string returnTypeName = "EntityList<" + meta.EntityType.Name + ">";
+
+            // method definition
+            CodeMemberMethod mem = new CodeMemberMethod();
+            mem.Name = "QueryObjectsWithSql";
+            mem.Attributes = MemberAttributes.Public | MemberAttributes.Final;
+            mem.ReturnType = new CodeTypeReference(returnTypeName);
+            string s = meta.ClassName; string s2 = s[0].ToString().ToLower(); s = s.Remove(0, 1); s = s2 + s;
+            string entityListName = s + "EntityList";
+            // parameters
+            mem.Parameters.Add(new CodeParameterDeclarationExpression("System.String", "cmdText"));
+            mem.Parameters.Add(new CodeParameterDeclarationExpression("Minonex.Data.QueryParameterCollection", "qpc"));
+            // variable statement
+            CodeObjectCreateExpression oce = new CodeObjectCreateExpression(returnTypeName);
+            CodeVariableDeclarationStatement vd = new CodeVariableDeclarationStatement(returnTypeName, entityListName, oce);
+            mem.Statements.Add(vd);
+            //--------------------------
+            // open connection
+            CodeMethodInvokeExpression exp = new CodeMethodInvokeExpression(
+                new CodeThisReferenceExpression(),
+                "Open");
+            mem.Statements.Add(exp);
+            // IDataReader reader = dao.ExecuteReader(cmdText,qpc);
+            CodeVariableDeclarationStatement dataReaderVD = new CodeVariableDeclarationStatement(typeof(IDataReader), "reader",
+                new CodeMethodInvokeExpression(new CodeMethodReferenceExpression(
+                new CodeVariableReferenceExpression("dao"), "ExecuteReader"),
+                new CodeVariableReferenceExpression("cmdText"), new CodeArgumentReferenceExpression("qpc")
+                ));
+            mem.Statements.Add(dataReaderVD);
+            // JumpToLabel标签
+            CodeLabeledStatement label = new CodeLabeledStatement("JumpToLabel");
+            mem.Statements.Add(label);
+            // if(reader.Read())
+            CodeConditionStatement condStat = new CodeConditionStatement();
+            //dr.Read();
+            CodeExpression readExp = new CodeMethodInvokeExpression(new CodeVariableReferenceExpression("reader"), "Read", new CodeExpression[] { });
+            condStat.Condition = readExp;
+            // ***** object value <entity>=new Entity();
+            CodeObjectCreateExpression code01 = new CodeObjectCreateExpression(meta.EntityType);
+            CodeVariableDeclarationStatement code02 = new CodeVariableDeclarationStatement(meta.EntityType, s, code01);
+            condStat.TrueStatements.Add(code02);
+            // 读取对象
+            CodeStatement[] cs = GenerateReadEntity(s);
+            foreach (CodeStatement cstat in cs)
+            {
+                condStat.TrueStatements.Add(cstat);
+            }
+            // entitylist.add(entity)
+            CodeExpression addTheRow = new CodeMethodInvokeExpression(
+                new CodeMethodReferenceExpression(new CodeVariableReferenceExpression(entityListName), "Add"), new CodeVariableReferenceExpression(s));
+            condStat.TrueStatements.Add(addTheRow);
+            // goto JumpTolabel;
+            CodeGotoStatement cgs = new CodeGotoStatement("JumpToLabel");
+            condStat.TrueStatements.Add(cgs);
+            // reader add condState 
+            mem.Statements.Add(condStat);
+            // reader.close();
+            CodeExpression closeDataReader = new CodeMethodInvokeExpression(new CodeVariableReferenceExpression("reader"), "Close", new CodeExpression[] { });
+            mem.Statements.Add(closeDataReader);
+            // if(autoClose) this.Close();
+            CodeConditionStatement ccstat = new CodeConditionStatement();
+            ccstat.Condition = new CodeSnippetExpression("autoClose");
+            CodeExpression closeCon = new CodeMethodInvokeExpression(new CodeThisReferenceExpression(), "Close");
+            ccstat.TrueStatements.Add(closeCon);
+            mem.Statements.Add(ccstat);
+
+            // return
+            CodeMethodReturnStatement mrs = new CodeMethodReturnStatement(new CodeVariableReferenceExpression(entityListName));
+            mem.Statements.Add(mrs);
+
+            return mem;
+        }
+    }
+}
