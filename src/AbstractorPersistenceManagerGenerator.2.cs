@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Text;
 using Minonex.Data;
-using Minonex.Data.SqlMapping;
-using Minonex.OQL;
 using Minonex.ORM.Base;
 
 namespace Minonex.ORM.Service
@@ -15,22 +13,8 @@ namespace Minonex.ORM.Service
     /// binds one field to a query parameter, while this class builds the Persist and PersistNew
     /// method bodies that go into each generated persistence manager.
     /// </summary>
-    internal abstract class AbstractorPersistenceManagerGenerator : IPersistenceManagerGenerator
+    internal abstract partial class AbstractorPersistenceManagerGenerator : IPersistenceManagerGenerator
     {
-        protected string prefix;
-
-        /// <summary>
-        /// Its ToString() is the leading part of every generated manager type name, e.g. a Sql
-        /// value with entity Order gives "SqlOrderPersistenceManager".
-        /// </summary>
-        protected DatabaseType dbType;
-
-        protected MetaData meta;
-
-        protected abstract CodeMethodInvokeExpression AssignParameter(FieldMetaData fm,string entityName);
-
-        protected abstract SqlGenerator GetSqlGenerator();
-
          private CodeMemberMethod GeneratePersistNewWithOption()
         {
             CodeMemberMethod methodNew 
@@ -510,7 +494,7 @@ namespace Minonex.ORM.Service
             method.Statements.Add(
             new CodeSnippetStatement(
             "\t\t\tbuilder.Append(\"UPDATE "
-            + meta.mapTable + " SET \").Append(string.Join(\",\",columns)).Append(\" WHERE \");")
+            + meta.MapTable + " SET \").Append(string.Join(\",\",columns)).Append(\" WHERE \");")
             );
 
             List<string> whereconds = new List<string>();

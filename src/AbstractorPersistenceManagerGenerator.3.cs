@@ -110,7 +110,7 @@ namespace Minonex.ORM.Service
             method.Parameters.Add(new CodeParameterDeclarationExpression(typeof(System.String), "filter"));
             method.Parameters.Add(new CodeParameterDeclarationExpression("QueryParameterCollection", "qpc"));
 
-            string cmdText = "string cmdText = \"Delete From " + meta.mapTable + " Where \" + filter";
+            string cmdText = "string cmdText = \"Delete From " + meta.MapTable + " Where \" + filter";
             method.Statements.Add(new CodeSnippetExpression(cmdText));
             string executeStr = "return this.ExecuteNonQuery(cmdText, qpc) >= 0";
             method.Statements.Add(new CodeSnippetExpression(executeStr));

@@ -19,8 +19,7 @@ namespace Minonex.ORM.Service
             // 生成 FindByPrimaryKey
             CodeMemberMethod prp = new CodeMemberMethod();
             prp.Name = "FindByPrimaryKey";
-            // Final makes the generated method non-virtual.
-            prp.Attributes = MemberAttributes.Public | MemberAttributes.Final;
+            prp.Attributes = MemberAttributes.Public | MemberAttributes.Override;
             prp.ReturnType = new CodeTypeReference(typeof(Boolean));
             //参数 
             string name = meta.EntityType.Name;
@@ -69,7 +68,7 @@ namespace Minonex.ORM.Service
             // method definition
             CodeMemberMethod mem = new CodeMemberMethod();
             mem.Name = "QueryObjects";
-            mem.Attributes = MemberAttributes.Public | MemberAttributes.Final;
+            mem.Attributes = MemberAttributes.Public | MemberAttributes.Override;
             mem.ReturnType = new CodeTypeReference(returnTypeName);
             // Local names come from ClassName with its first letter lowercased. The list is that
             // name plus "EntityList", so "Customer" gives "customer" and "customerEntityList".
@@ -175,7 +174,7 @@ namespace Minonex.ORM.Service
             // method definition
             CodeMemberMethod mem = new CodeMemberMethod();
             mem.Name = "QueryObjects";
-            mem.Attributes = MemberAttributes.Public | MemberAttributes.Final;
+            mem.Attributes = MemberAttributes.Public | MemberAttributes.Override;
             mem.ReturnType = new CodeTypeReference(returnTypeName);
             string s = meta.ClassName; string s2 = s[0].ToString().ToLower(); s = s.Remove(0, 1); s = s2 + s;
             string entityListName = s + "EntityList";
@@ -303,7 +302,7 @@ namespace Minonex.ORM.Service
             // method definition
             CodeMemberMethod mem = new CodeMemberMethod();
             mem.Name = "QueryObjectsWithSql";
-            mem.Attributes = MemberAttributes.Public | MemberAttributes.Final;
+            mem.Attributes = MemberAttributes.Public | MemberAttributes.Override;
             mem.ReturnType = new CodeTypeReference(returnTypeName);
             string s = meta.ClassName; string s2 = s[0].ToString().ToLower(); s = s.Remove(0, 1); s = s2 + s;
             string entityListName = s + "EntityList";

@@ -284,7 +284,7 @@ namespace Minonex.ORM.Service
                         convAssstat = new CodeAssignStatement(cpref, convers);
                     }
                     //bool类型 ,当前数据库是Access时,该属性只初始化为0或1,所以会出转换错误,这里直接指定>0恒为false
-                    if (ApplicationConfiguration.DefaultDatabaseProperty.DatabaseType == DatabaseType.Access &&
+                    if (ApplicationConfiguration.DefaultDatabaseProperty.DatabaseType == DatabaseType.ACCESS &&
                         fieldMeta.PropertyInfo.PropertyType.Equals(typeof(bool)))
                     {
                         // The value is read as a short, and any value above zero becomes true. For

@@ -55,11 +55,11 @@ namespace Minonex.ORM.Service
             sqlJudgement.Condition = new CodeSnippetExpression("string.IsNullOrEmpty(filter)");
 
             CodeAssignStatement assignCmdText = new CodeAssignStatement(new CodeVariableReferenceExpression("cmdText"),
-                new CodeSnippetExpression("\"SELECT COUNT(*) AS total FROM " + meta.mapTable + "\""));
+                new CodeSnippetExpression("\"SELECT COUNT(*) AS total FROM " + meta.MapTable + "\""));
             sqlJudgement.TrueStatements.Add(assignCmdText);
 
             assignCmdText = new CodeAssignStatement(new CodeVariableReferenceExpression("cmdText"),
-                new CodeSnippetExpression("\"SELECT COUNT(*) AS total FROM " + meta.mapTable + "  WHERE \" + filter"));
+                new CodeSnippetExpression("\"SELECT COUNT(*) AS total FROM " + meta.MapTable + "  WHERE \" + filter"));
             sqlJudgement.FalseStatements.Add(assignCmdText);
 
             cmm.Statements.Add(sqlJudgement);

@@ -132,7 +132,7 @@ namespace Minonex.ORM.Service
             }
             // Reached only when K matches none of the child types; an entity with no sub objects
             // always throws here.
-            method.Statements.Add(new CodeSnippetStatement("			throw new MinonexException(\"no such sub type!\");"));
+            method.Statements.Add(new CodeSnippetStatement("			throw new MinonexException(\"no such sub type: \" + childType.Name);"));
 
             return method;
         }

@@ -15,7 +15,7 @@ namespace Minonex.ORM.Service {
         private CodeMemberMethod GenerateConvertToDataRow() {
             CodeMemberMethod idCheckMethod = new CodeMemberMethod();
             idCheckMethod.Name = "ConvertToDataRow";
-            idCheckMethod.Attributes = MemberAttributes.Public | MemberAttributes.Static;
+            idCheckMethod.Attributes = MemberAttributes.Public | MemberAttributes.Override;
             
             // The generated parameter name is the entity type name with its first letter
             // lower-cased, e.g. "Order" becomes "order". The same rule is used in IsExsist,
@@ -101,7 +101,7 @@ namespace Minonex.ORM.Service {
             method.Name = "GetPersistenceManager<K>";
             
 
-				method.Attributes = MemberAttributes.Public|MemberAttributes.Static ;
+				method.Attributes = MemberAttributes.Public|MemberAttributes.Override ;
             
 			method.ReturnType = new CodeTypeReference("PersistenceManager<K>");
 
@@ -159,7 +159,7 @@ namespace Minonex.ORM.Service {
         private CodeMemberMethod GenerateIsExsist() {
             CodeMemberMethod idCheckMethod = new CodeMemberMethod();
             idCheckMethod.Name = "IsExsist";
-            idCheckMethod.Attributes = MemberAttributes.Public | MemberAttributes.Static;
+            idCheckMethod.Attributes = MemberAttributes.Public | MemberAttributes.Override;
             idCheckMethod.ReturnType = new CodeTypeReference("System.Boolean");
 
             string entityName = meta.EntityType.Name;

@@ -62,7 +62,7 @@ namespace Minonex.ORM.Service
 		cmpparam.ReferencedAssemblies.Add(temType.Assembly.Location);
 		cmpparam.ReferencedAssemblies.Add(meta.EntityType.Assembly.Location);
 		cmpparam.ReferencedAssemblies.Add("System.dll");
-		cmpparam.ReferencedAssemblies.Add("System.XML.dll");
+		cmpparam.ReferencedAssemblies.Add("System.Xml.dll");
 		cmpparam.ReferencedAssemblies.Add(typeof(Minonex.Data.DataAccessFactory).Assembly.Location);
 		cmpparam.ReferencedAssemblies.Add(typeof(Minonex.ORM.Base.TableMapAttribute).Assembly.Location);
 		cmpparam.ReferencedAssemblies.Add(typeof(PersistenceManagerFactory).Assembly.Location);
@@ -211,6 +211,7 @@ namespace Minonex.ORM.Service
 			classType.Members.Add(GenerateConvertToDataRow());
 			classType.Members.Add(GenerateGetParameterByProperty());
 			classType.Members.Add(GenerateIsExsist());
+			classType.Members.Add(GenerateGetRecordCount());
 			classType.Members.Add(GenerateBuildKey());
 			return classType;
 		}

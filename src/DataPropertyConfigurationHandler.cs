@@ -6,6 +6,7 @@ using System.Xml;
 using System.Data;
 using Minonex.ORM.Base;
 using Minonex.Data;
+using Minonex.Data.Configuration;
 
 namespace Minonex.ORM.Service
 {
@@ -27,10 +28,17 @@ namespace Minonex.ORM.Service
             //处理PersistenceManagerType
             XmlNode node = section.SelectSingleNode("PersistenceManagerType");
 
+            if (!object.Equals(node, null))
+            {
+                ApplicationConfiguration.PersistenceManagerType = (PersistenceManagerType)Enum.Parse(typeof(PersistenceManagerType), node.InnerText.Trim(), true);
+                if (node.Attributes["PersistenceMangerAssembly"] != null)
+                    ApplicationConfiguration.PersistenceMangerAssembly = node.Attributes["PersistenceMangerAssembly"].Value;
+            }
+
             //处理 SqlCommandType
             node = section.SelectSingleNode("SqlCommandType");
 
-            if (!object.Equals(node, null) && node.InnerText.ToLower() == "storedprocedurey")
+            if (!object.Equals(node, null) && node.InnerText.ToLower() == "storedprocedure")
             {
                 ApplicationConfiguration.CommandType = CommandType.StoredProcedure;
             }

@@ -51,7 +51,7 @@ namespace Minonex.ORM.Service
         }
         public override bool Persist(object entity, string[] properties)
         {
-            object[] os = { entity };
+            object[] os = { entity, properties };
             return (bool)Invoke(entity.GetType(), "Persist", os);
         }
         public override bool Persist(object entity, PersistOptions options)
@@ -71,7 +71,7 @@ namespace Minonex.ORM.Service
         }
         public override bool Delete(object entity, PersistOptions options)
         {
-            object[] os = { entity };
+            object[] os = { entity, options };
             return (bool)Invoke(entity.GetType(), "Delete", os);
         }
         public override bool Attach(object entity)
@@ -140,8 +140,7 @@ namespace Minonex.ORM.Service
         }
         public IList QueryObjects(Type entityType)
         {
-            // The type is passed as the handler method's only argument.
-            object[] os = { entityType };
+            object[] os = { };
             return Invoke(entityType, "QueryObjects", os) as IList;
         }
         public IList QueryObjectsWithSql(Type entityType, string cmdText, QueryParameterCollection qpc)

@@ -92,7 +92,7 @@ namespace Minonex.ORM.Service
             // and the query result must unbox to an int. An Oracle NUMBER that comes back as
             // decimal would fail the cast at run time.
             CodeAssignStatement assignAutoIncrease = new CodeAssignStatement(
-                new CodePropertyReferenceExpression(new CodeVariableReferenceExpression(entityName), meta.autoIncreasePorperty), new CodeCastExpression("System.Int32", methodInvokeExpression));
+                new CodePropertyReferenceExpression(new CodeVariableReferenceExpression(entityName), meta.AutoIncreasePorperty), new CodeCastExpression("System.Int32", methodInvokeExpression));
 
             condition0.TrueStatements.Add(assignAutoIncrease);
 
@@ -111,7 +111,7 @@ namespace Minonex.ORM.Service
              * 级联插入主键
              */
 
-            FieldMetaData fmdAI = meta.FieldMetaDatas[meta.autoIncreasePorperty];
+            FieldMetaData fmdAI = meta.FieldMetaDatas[meta.AutoIncreasePorperty];
 
             // isChild is true only when the auto-increment property is also a primary key. Only
             // then is the new key pushed down to the child collections.

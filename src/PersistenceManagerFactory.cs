@@ -106,7 +106,7 @@ namespace Minonex.ORM.Service
         {
             Type entityType = typeof(T);
 
-            return Create(entityType) as PersistenceManager<T>;
+            return Create(entityType, pp) as PersistenceManager<T>;
 
         }
 
@@ -162,7 +162,12 @@ namespace Minonex.ORM.Service
         /// <returns></returns>
         public object Create(Type entityType)
         {
-            CreatePersistenceManagerAssembly(entityType, ApplicationConfiguration.DefaultDatabaseProperty);
+            return Create(entityType, ApplicationConfiguration.DefaultDatabaseProperty);
+        }
+
+        private object Create(Type entityType, DatabaseProperty pp)
+        {
+            CreatePersistenceManagerAssembly(entityType, pp);
             Type[] types = pmAssembly.GetTypes();
 
             foreach (Type type in types)
@@ -171,7 +176,7 @@ namespace Minonex.ORM.Service
                 if (t1.Equals(entityType))
                 {
 
-                    return Activator.CreateInstance(type, ApplicationConfiguration.DefaultDatabaseProperty);
+                    return Activator.CreateInstance(type, pp);
                 }
             }
 

@@ -39,7 +39,7 @@ namespace Minonex.ORM.Service
             {
                 return new AccessPersitenceManagerGenerator(entityType);
             }
-            if (db == DatabaseType.ORAL)
+            if (db == DatabaseType.Oracle)
             {
                 return new OraclePersistenceManagerGenerator(entityType);
             }

@@ -1,0 +1,57 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using Minonex.Data;
+using Minonex.ORM.Base;
+using Minonex.ORM.Service;
+using Minonex.ORM.Tests.Model;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Minonex.ORM.Tests
+{
+    public class GenerationTests
+    {
+        [Theory]
+        [InlineData(DatabaseType.SQLSERVER, "INSERT INTO CUSTOMERS (NAME) VALUES (@Name); SELECT @CustomerId = SCOPE_IDENTITY()", "UPDATE CUSTOMERS SET NAME=@Name WHERE CUSTOMER_ID=@CustomerId", "DELETE FROM CUSTOMERS WHERE CUSTOMER_ID=@CustomerId", "SELECT CUSTOMER_ID,NAME FROM CUSTOMERS WHERE CUSTOMER_ID=@CustomerId", "qpc.Add(\"@CustomerId\"")]
+        [InlineData(DatabaseType.ACCESS, "INSERT INTO CUSTOMERS (NAME) VALUES (@Name)", "UPDATE CUSTOMERS SET NAME=@Name WHERE CUSTOMER_ID=@CustomerId", "DELETE FROM CUSTOMERS WHERE CUSTOMER_ID=@CustomerId", "ExecuteScalar(\"SELECT @@IDENTITY\"", "qpc.Add(\"@Name\"")]
+        [InlineData(DatabaseType.Oracle, "INSERT INTO CUSTOMERS (CUSTOMER_ID,NAME) VALUES (SEQ_CUSTOMERS.NEXTVAL,:Name)", "UPDATE CUSTOMERS SET NAME=:Name WHERE CUSTOMER_ID=:CustomerId", "DELETE FROM CUSTOMERS WHERE CUSTOMER_ID=:CustomerId", "SELECT SEQ_CUSTOMERS.CURRVAL FROM DUAL", "qpc.Add(\"CustomerId\"")]
+        [InlineData(DatabaseType.MYSQL, "INSERT INTO CUSTOMERS (NAME) VALUES (@Name)", "UPDATE CUSTOMERS SET NAME=@Name WHERE CUSTOMER_ID=@CustomerId", "DELETE FROM CUSTOMERS WHERE CUSTOMER_ID=@CustomerId", "ExecuteScalar(\"SELECT LAST_INSERT_ID()\"", "SELECT COUNT(*) > 0 FROM CUSTOMERS WHERE CUSTOMER_ID=@CustomerId")]
+        public void EachDatabaseCompilesManagersWithItsSql(DatabaseType db, string insert, string update, string delete, string select, string parameter)
+        {
+            Assembly assembly;
+            string source = Generate(db, out assembly);
+
+            Assert.Equal(5, assembly.GetTypes().Length);
+            Assert.NotNull(assembly.GetType("Minonex.ORM.PersistenceManagerImp." + db + "OrderItemPersistenceManager"));
+            foreach (string text in new string[] { insert, update, delete, select, parameter })
+            {
+                Assert.Contains(text, source);
+            }
+        }
+
+        /// <summary>
+        /// Generates with source output on and returns the written source, long string literals
+        /// joined again.
+        /// </summary>
+        internal static string Generate(DatabaseType db, out Assembly assembly)
+        {
+            string path = Path.Combine(Path.GetTempPath(), "minonex-src-" + db);
+            Directory.CreateDirectory(path);
+            ApplicationConfiguration.OutPutSourceCode = true;
+            ApplicationConfiguration.SourceCodePath = path;
+            try
+            {
+                assembly = PersistenceManagerGeneratorFactory.Instance().CreatePersistenceManagerGenerator(typeof(Order), db).GeneratorPersistenceManager();
+            }
+            finally
+            {
+                ApplicationConfiguration.OutPutSourceCode = false;
+            }
+            string source = File.ReadAllText(Path.Combine(path, db + "OrderPersistenceManager.cs"));
+            return Regex.Replace(source, "\"\\s*\\+\\s*\"", "");
+        }
+    }
+}
