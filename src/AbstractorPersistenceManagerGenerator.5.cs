@@ -48,8 +48,8 @@ namespace Minonex.ORM.Service
             method.Parameters.Add(new CodeParameterDeclarationExpression(typeof(QueryRole), "queryRole"));
 
             // The current entity's cache key uses only the first primary key. Its reader column is
-            // "_" + alias + "_" + key column, so alias "o" and key "Id" read column "_o_Id".
-            method.Statements.Add(new CodeSnippetStatement("\t\t\tstring currentEntityKey = this.BuildKey(reader[\"_\" + queryRole.Alias + \"_" + meta.PrimaryKeys[0] + "\"]);"));
+            // "_" + alias + "_" + key column, so alias "o" and key column "ID" read column "_o_ID".
+            method.Statements.Add(new CodeSnippetStatement("\t\t\tstring currentEntityKey = this.BuildKey(reader[\"_\" + queryRole.Alias + \"_" + meta.FieldMetaDatas[meta.PrimaryKeys[0]].ColumnName + "\"]);"));
             
             //用来保存对象是否已经被缓存，以保证对象的唯一性
             method.Statements.Add(new CodeVariableDeclarationStatement(typeof(bool), "isEntityCached"));
@@ -158,9 +158,10 @@ namespace Minonex.ORM.Service
                 conditionStatementReference.TrueStatements.Add(condStatementinit);
 
                 conditionStatementReference.TrueStatements.Add(new CodeSnippetStatement("\t\t\t\t\t    PersistenceManager<" + fieldMeta.SubObjectType.Name + "> refpm=PersistenceManagerFactory.Instance.Create<" + fieldMeta.SubObjectType.Name + ">();"));
-                // The child key is read from the child's primary key column under the current
-                // query alias.
-                conditionStatementReference.TrueStatements.Add(new CodeSnippetStatement("\t\t    \t\t\tstring key = refpm.BuildKey(reader[\"_\" + queryRole.Alias + \"_" + fieldMeta.PrimaryKey + "\"]);"));
+                // The child key is read from the child's primary key column under the child role's
+                // alias.
+                MetaData subMeta = MetaDataManager.GetMetadata(fieldMeta.SubObjectType);
+                conditionStatementReference.TrueStatements.Add(new CodeSnippetStatement("\t\t    \t\t\tstring key = refpm.BuildKey(reader[\"_\" + relationRole.Alias + \"_" + subMeta.FieldMetaDatas[subMeta.PrimaryKeys[0]].ColumnName + "\"]);"));
                 conditionStatementReference.TrueStatements.Add(new CodeVariableDeclarationStatement(fieldMeta.SubObjectType, "subEntity"));
                 CodeConditionStatement condStatement = new CodeConditionStatement();
 
