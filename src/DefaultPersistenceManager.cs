@@ -27,7 +27,15 @@ namespace Minonex.ORM.Service
         {
             var obj = PersistenceManagerFactory.Instance.Create(entityType);
 
-            var mi = obj.GetType().GetMethod(methodName, paraTypes);
+            // Generic methods such as GetReference<K>(T) are left out, or a call to the
+            // non-generic overload with the same parameters would be ambiguous.
+            List<MethodBase> candidates = new List<MethodBase>();
+            foreach (MethodInfo method in obj.GetType().GetMethods())
+            {
+                if (method.Name == methodName && !method.IsGenericMethodDefinition)
+                    candidates.Add(method);
+            }
+            var mi = (MethodInfo)Type.DefaultBinder.SelectMethod(BindingFlags.Default, candidates.ToArray(), paraTypes, null);
 
             // Exceptions thrown by the handler arrive wrapped in TargetInvocationException.
             // Callers cast the boxed result, so the handler's return type must match.

@@ -81,7 +81,7 @@ namespace Minonex.ORM.Tests
             order.Notes = new System.Collections.Generic.List<OrderNote>();
             order.Notes.Add(new OrderNote());
             order.Notes.Add(new OrderNote());
-            Manager<Order>().PersistNew(order);
+            Manager<Order>().PersistNew(order, PersistOptions.IncludeChildren);
             return order;
         }
     }
