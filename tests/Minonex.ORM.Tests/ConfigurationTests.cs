@@ -25,6 +25,7 @@ namespace Minonex.ORM.Tests
         {
             XmlDocument document = new XmlDocument();
             document.LoadXml("<dbproperty><SqlCommandType>StoredProcedure</SqlCommandType>"
+                + "<OutPutSourceCode SourceCodePath=\"generated\">true</OutPutSourceCode>"
                 + "<PersistenceManagerType PersistenceMangerAssembly=\"managers.dll\">StoragedAssembley</PersistenceManagerType>"
                 + "<DatabaseProperties>" + databaseProperties + "</DatabaseProperties></dbproperty>");
             try
@@ -36,6 +37,9 @@ namespace Minonex.ORM.Tests
                 Assert.Equal(CommandType.StoredProcedure, ApplicationConfiguration.CommandType);
                 Assert.Equal(PersistenceManagerType.StoragedAssembley, ApplicationConfiguration.PersistenceManagerType);
                 Assert.Equal("managers.dll", ApplicationConfiguration.PersistenceMangerAssembly);
+                Assert.True(ApplicationConfiguration.OutPutSourceCode);
+                Assert.Equal("generated", ApplicationConfiguration.SourceCodePath);
+                ApplicationConfiguration.OutPutSourceCode = false;
                 ApplicationConfiguration.CommandType = CommandType.Text;
                 ApplicationConfiguration.PersistenceManagerType = PersistenceManagerType.DynamicGenerated;
             }

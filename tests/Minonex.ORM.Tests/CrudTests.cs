@@ -21,13 +21,6 @@ namespace Minonex.ORM.Tests
             return order;
         }
 
-        private static QueryParameterCollection Id(string name, int value)
-        {
-            QueryParameterCollection qpc = new QueryParameterCollection();
-            qpc.Add(name, value, DbType.Int32);
-            return qpc;
-        }
-
         [Fact]
         public void PersistNewWritesTheNewKeyBackAndHandsItToPlainKeyChildren()
         {
@@ -80,7 +73,7 @@ namespace Minonex.ORM.Tests
             PersistenceManager<Order> pm = TestDatabase.Manager<Order>();
 
             Assert.True(pm.Delete(first));
-            Assert.True(pm.Delete("ORDER_ID=@id", Id("@id", second.OrderId)));
+            Assert.True(pm.Delete("ORDER_ID=@id", TestDatabase.Parameter("@id", second.OrderId)));
 
             Assert.False(pm.IsExsist(first));
             Assert.False(pm.IsExsist(second));
@@ -139,14 +132,14 @@ namespace Minonex.ORM.Tests
             Assert.Equal(all, pm.QueryObjects().Count);
             Assert.Equal(all, pm.QueryObjects(null, null).Count);
             Assert.Equal(all, pm.QueryObjects("  ", null).Count);
-            EntityList<Order> filtered = pm.QueryObjects("ORDER_ID=@id", Id("@id", order.OrderId));
+            EntityList<Order> filtered = pm.QueryObjects("ORDER_ID=@id", TestDatabase.Parameter("@id", order.OrderId));
             Assert.Equal("query", Assert.Single(filtered).Title);
-            Assert.Single(pm.QueryObjectsWithSql("SELECT * FROM ORDERS WHERE ORDER_ID=@id", Id("@id", order.OrderId)));
+            Assert.Single(pm.QueryObjectsWithSql("SELECT * FROM ORDERS WHERE ORDER_ID=@id", TestDatabase.Parameter("@id", order.OrderId)));
 
             Assert.Equal(all, pm.GetRecordCount(null, null));
-            Assert.Equal(1, pm.GetRecordCount("ORDER_ID=@id", Id("@id", order.OrderId)));
+            Assert.Equal(1, pm.GetRecordCount("ORDER_ID=@id", TestDatabase.Parameter("@id", order.OrderId)));
             Assert.Equal(all, pm.QueryObjectCount("", null));
-            Assert.Equal(1, pm.QueryObjectCount("ORDER_ID=@id", Id("@id", order.OrderId)));
+            Assert.Equal(1, pm.QueryObjectCount("ORDER_ID=@id", TestDatabase.Parameter("@id", order.OrderId)));
         }
 
         [Fact]

@@ -58,18 +58,11 @@ namespace Minonex.ORM.Tests
             return orders;
         }
 
-        private static QueryParameterCollection Parameter(string name, int value)
-        {
-            QueryParameterCollection qpc = new QueryParameterCollection();
-            qpc.Add(name, value, DbType.Int32);
-            return qpc;
-        }
-
         [Fact]
         public void RootsComeOnceWithReferenceAndEveryJoinedChild()
         {
             PersistenceManager<Order> pm = TestDatabase.Manager<Order>();
-            EntityList<Order> orders = pm.QueryObjects(Roles(false), "o.CUSTOMER_ID=@c", Parameter("@c", customerId));
+            EntityList<Order> orders = pm.QueryObjects(Roles(false), "o.CUSTOMER_ID=@c", TestDatabase.Parameter("@c", customerId));
 
             Assert.Equal(2, orders.Count);
             Assert.Equal("role order 0", orders[0].Title);
@@ -79,13 +72,13 @@ namespace Minonex.ORM.Tests
             Assert.Single(orders[1].Items);
             Assert.NotSame(orders[0].Customer, orders[1].Customer);
 
-            Assert.Single(pm.QueryObjects(Roles(false), "o.ORDER_ID=@id", Parameter("@id", firstOrderId)));
+            Assert.Single(pm.QueryObjects(Roles(false), "o.ORDER_ID=@id", TestDatabase.Parameter("@id", firstOrderId)));
         }
 
         [Fact]
         public void CachedReferenceRoleSharesOneInstance()
         {
-            EntityList<Order> orders = TestDatabase.Manager<Order>().QueryObjects(Roles(true), "o.CUSTOMER_ID=@c", Parameter("@c", customerId));
+            EntityList<Order> orders = TestDatabase.Manager<Order>().QueryObjects(Roles(true), "o.CUSTOMER_ID=@c", TestDatabase.Parameter("@c", customerId));
 
             Assert.Same(orders[0].Customer, orders[1].Customer);
         }
@@ -93,7 +86,7 @@ namespace Minonex.ORM.Tests
         [Fact]
         public void QueryTableReturnsTheJoinedRows()
         {
-            DataTable table = TestDatabase.Manager<Order>().QueryTable(Roles(false), "o.CUSTOMER_ID=@c", Parameter("@c", customerId));
+            DataTable table = TestDatabase.Manager<Order>().QueryTable(Roles(false), "o.CUSTOMER_ID=@c", TestDatabase.Parameter("@c", customerId));
 
             Assert.Equal(3, table.Rows.Count);
             Assert.Equal("role customer", table.Rows[2]["_c_NAME"]);
@@ -111,7 +104,7 @@ namespace Minonex.ORM.Tests
 
             DataAccess dao = DataAccessFactory.CreateDataAccess(ApplicationConfiguration.DefaultDatabaseProperty);
             dao.Open();
-            IDataReader reader = dao.ExecuteReader("SELECT " + string.Join(",", structs[0].Columns.ToArray()) + " FROM ORDERS o WHERE o.ORDER_ID=@id", Parameter("@id", firstOrderId));
+            IDataReader reader = dao.ExecuteReader("SELECT " + string.Join(",", structs[0].Columns.ToArray()) + " FROM ORDERS o WHERE o.ORDER_ID=@id", TestDatabase.Parameter("@id", firstOrderId));
             Assert.True(reader.Read());
             Order order = (Order)pm.PopulateEntity(reader, role);
             reader.Close();
@@ -128,9 +121,9 @@ namespace Minonex.ORM.Tests
             DefaultPersistenceManager pm = PersistenceManagerFactory.Instance.DefaultPersistenceManager;
             QueryRole roles = Roles(false);
 
-            IList orders = pm.QueryObjects(roles, "o.CUSTOMER_ID=@c", Parameter("@c", customerId));
+            IList orders = pm.QueryObjects(roles, "o.CUSTOMER_ID=@c", TestDatabase.Parameter("@c", customerId));
             Assert.Equal(2, ((Order)orders[0]).Items.Count);
-            Assert.Equal(3, pm.QueryTable(roles, "o.CUSTOMER_ID=@c", Parameter("@c", customerId)).Rows.Count);
+            Assert.Equal(3, pm.QueryTable(roles, "o.CUSTOMER_ID=@c", TestDatabase.Parameter("@c", customerId)).Rows.Count);
 
             List<RoleSqlStruct> structs = new List<RoleSqlStruct>();
             pm.GetRoleStruct(structs, roles);
@@ -139,7 +132,7 @@ namespace Minonex.ORM.Tests
 
             DataAccess dao = DataAccessFactory.CreateDataAccess(ApplicationConfiguration.DefaultDatabaseProperty);
             dao.Open();
-            IDataReader reader = dao.ExecuteReader("SELECT " + string.Join(",", structs[1].Columns.ToArray()) + " FROM CUSTOMERS c WHERE c.CUSTOMER_ID=@c", Parameter("@c", customerId));
+            IDataReader reader = dao.ExecuteReader("SELECT " + string.Join(",", structs[1].Columns.ToArray()) + " FROM CUSTOMERS c WHERE c.CUSTOMER_ID=@c", TestDatabase.Parameter("@c", customerId));
             reader.Read();
             Customer customer = (Customer)pm.PopulateEntity(reader, roles.RelationRoles[0]);
             reader.Close();

@@ -61,6 +61,13 @@ namespace Minonex.ORM.Tests
             }
         }
 
+        public static QueryParameterCollection Parameter(string name, int value)
+        {
+            QueryParameterCollection qpc = new QueryParameterCollection();
+            qpc.Add(name, value, DbType.Int32);
+            return qpc;
+        }
+
         /// <summary>
         /// An order of a new customer, stored with its two notes.
         /// </summary>
