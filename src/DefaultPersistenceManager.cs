@@ -21,7 +21,7 @@ namespace Minonex.ORM.Service
         }
         /// <summary>
         /// A new handler is created for entityType on every call. If no public method matches the
-        /// name and types, GetMethod returns null and the Invoke call fails.
+        /// name and types, the binder returns null and the Invoke call fails.
         /// </summary>
         protected object Invoke(Type entityType, string methodName, Type[] paraTypes, object[] parameters)
         {
