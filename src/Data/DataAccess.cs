@@ -15,14 +15,6 @@ namespace Minonex.Data
             this.connection = connection;
         }
 
-        /// <summary>
-        /// 被封装的提供程序连接
-        /// </summary>
-        public DbConnection Connection
-        {
-            get { return connection; }
-        }
-
         public void Open()
         {
             if (connection.State != ConnectionState.Open)
