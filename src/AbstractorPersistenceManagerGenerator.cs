@@ -127,9 +127,10 @@ namespace Minonex.ORM.Service
 			Type[] allType = meta.EntityType.Assembly.GetTypes();
 			for(int i=0;i<allType.Length;i++)
 			{
-			// One import is added per type, so namespaces repeat; a type in the global namespace
-			// yields a null namespace here.
-			nameSpace.Imports.Add(new CodeNamespaceImport(allType[i].Namespace));	
+			// One import is added per type, so namespaces repeat; a type in the global namespace,
+			// such as the compiler's <PrivateImplementationDetails>, has none to import.
+			if(allType[i].Namespace!=null)
+				nameSpace.Imports.Add(new CodeNamespaceImport(allType[i].Namespace));	
 			
 			TableMapAttribute	tmpattr=(TableMapAttribute)Attribute.GetCustomAttribute(allType[i],typeof(TableMapAttribute));
 			if(!object.Equals(tmpattr,null))

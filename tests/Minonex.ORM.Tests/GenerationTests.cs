@@ -32,6 +32,19 @@ namespace Minonex.ORM.Tests
             }
         }
 
+        [Fact]
+        public void ACompilerMadeTypeInTheGlobalNamespaceGetsNoImport()
+        {
+            // For this initializer the compiler adds <PrivateImplementationDetails> to the global
+            // namespace of this assembly, which holds the entities.
+            int[] steps = { 1, 2, 3, 4, 5, 6, 7, 8 };
+            Assert.Contains(typeof(Order).Assembly.GetTypes(), delegate(Type type) { return type.Namespace == null; });
+
+            Assembly assembly;
+            Assert.DoesNotContain("using ;", Generate(DatabaseType.MYSQL, out assembly));
+            Assert.NotNull(assembly.GetType("Minonex.ORM.PersistenceManagerImp.MYSQLOrderPersistenceManager"));
+        }
+
         /// <summary>
         /// Generates with source output on and returns the written source, long string literals
         /// joined again.
