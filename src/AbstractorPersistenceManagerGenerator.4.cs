@@ -212,7 +212,7 @@ namespace Minonex.ORM.Service
                 //，i++
                 forI.IncrementStatement = new CodeAssignStatement(new CodeVariableReferenceExpression("i"),
                                                                   new CodeSnippetExpression("i+1"));
-                forI.Statements.Add(new CodeSnippetStatement("\t\t\t\t\t\tqpc[i].ParameterName.Replace(\"@\", \"\");"));
+                forI.Statements.Add(new CodeSnippetStatement("\t\t\t\t\t\tqpc[i].ParameterName = qpc[i].ParameterName.Replace(\"@\", \"\");"));
 
                 pramCS.TrueStatements.Add(forI);
                 whereCS.TrueStatements.Add( pramCS);

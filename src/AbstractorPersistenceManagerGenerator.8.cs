@@ -224,9 +224,9 @@ namespace Minonex.ORM.Service {
                                                                             new CodeVariableReferenceExpression("cmdText"),
                                                                             new CodeVariableReferenceExpression("qpc"));
 
-            // The scalar is cast straight to Int32, so the count query must return an int. Any
-            // count above 0 means the record exists.
-            CodeCastExpression cast = new CodeCastExpression("System.Int32", ExecuteScalar);
+            // The count comes back as the provider's number type (long, or Oracle's decimal), so it
+            // is converted to Int32. Any count above 0 means the record exists.
+            CodeMethodInvokeExpression cast = new CodeMethodInvokeExpression(new CodeTypeReferenceExpression("Convert"), "ToInt32", ExecuteScalar);
 
             CodeBinaryOperatorExpression condition = new CodeBinaryOperatorExpression(cast, CodeBinaryOperatorType.GreaterThan, new CodePrimitiveExpression(0));
 

@@ -88,11 +88,10 @@ namespace Minonex.ORM.Service
             methodInvokeExpression = new CodeMethodInvokeExpression(
               new CodeMethodReferenceExpression(new CodeThisReferenceExpression(), "ExecuteScaler"), new CodeVariableReferenceExpression("cmdText"), new CodePrimitiveExpression(null));
 
-            // The scalar result is cast to Int32, so the auto-increment property must be an int
-            // and the query result must unbox to an int. An Oracle NUMBER that comes back as
-            // decimal would fail the cast at run time.
+            // CURRVAL comes back as decimal, like every Oracle NUMBER, so it is converted to the
+            // type of the auto-increment property.
             CodeAssignStatement assignAutoIncrease = new CodeAssignStatement(
-                new CodePropertyReferenceExpression(new CodeVariableReferenceExpression(entityName), meta.AutoIncreasePorperty), new CodeCastExpression("System.Int32", methodInvokeExpression));
+                new CodePropertyReferenceExpression(new CodeVariableReferenceExpression(entityName), meta.AutoIncreasePorperty), new CodeMethodInvokeExpression(new CodeTypeReferenceExpression("Convert"), "To" + Type.GetTypeCode(meta.FieldMetaDatas[meta.AutoIncreasePorperty].PropertyInfo.PropertyType), methodInvokeExpression));
 
             condition0.TrueStatements.Add(assignAutoIncrease);
 

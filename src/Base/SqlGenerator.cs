@@ -95,10 +95,7 @@ namespace Minonex.ORM.Base
                     sql = "SELECT " + SelectColumns(md) + " FROM " + md.MapTable;
                     break;
                 default:
-                    // MySQL returns COUNT(*) as a 64-bit integer and a comparison as a 32-bit one;
-                    // the generated IsExsist casts the scalar to int and tests it against 0.
-                    string count = dbType == DatabaseType.MYSQL ? "COUNT(*) > 0" : "COUNT(*)";
-                    sql = "SELECT " + count + " FROM " + md.MapTable + WhereKeys(md, fields);
+                    sql = "SELECT COUNT(*) FROM " + md.MapTable + WhereKeys(md, fields);
                     break;
             }
 
