@@ -117,9 +117,9 @@ namespace Minonex.ORM.Service
                 // it.
                 MetaData mt=MetaDataManager.GetMetadata(fieldMeta.ReferenceType);
                 Type type = mt.FieldMetaDatas[mt.PrimaryKeys[0]].PropertyInfo.PropertyType;
-                // The referenced object's key is cast to the type of that type's own first primary
+                // The referenced object's key is read as the type of that type's own first primary
                 // key property. It is set before the recursive call, which fills the other fields.
-                condStatement.FalseStatements.Add(new CodeSnippetStatement("\t\t\t\t\t\t\treferenceEntity." + fieldMeta.PrimaryKey + "=(" + type.Name + ")reader[\"_\" + queryRole.Alias + \"_" + fieldMeta.ForeignKey + "\"];"));
+                condStatement.FalseStatements.Add(new CodeAssignStatement(new CodePropertyReferenceExpression(new CodeVariableReferenceExpression("referenceEntity"), fieldMeta.PrimaryKey), ReadValue(type, "reader[\"_\" + queryRole.Alias + \"_" + fieldMeta.ForeignKey + "\"]")));
 
 
                 //递归执行关系装配
@@ -209,7 +209,7 @@ namespace Minonex.ORM.Service
 
                     CodeSnippetExpression converExpr = new CodeSnippetExpression("reader[\"_\"+queryRole.Alias+\"_" + fieldMeta.ForeignKey + "\"]");
                     MetaData metadata = MetaDataManager.GetMetadata(fieldMeta.ReferenceType);
-                    CodeCastExpression convers = new CodeCastExpression(metadata.FieldMetaDatas[metadata.PrimaryKeys[0]].PropertyInfo.PropertyType, converExpr);
+                    CodeExpression convers = ReadValue(metadata.FieldMetaDatas[metadata.PrimaryKeys[0]].PropertyInfo.PropertyType, converExpr.Value);
                     // The placeholder gets only its key, taken from this entity's foreign key
                     // column. Its other fields stay at their defaults.
                     CodePropertyReferenceExpression cpref = new CodePropertyReferenceExpression(new CodePropertyReferenceExpression(new CodeVariableReferenceExpression(parameter), fieldMeta.PropertyName), fieldMeta.PrimaryKey);
@@ -238,8 +238,8 @@ namespace Minonex.ORM.Service
                     }
                     else
                     {
-                        // All other types use a direct cast. The column's boxed type must
-                        // therefore match the property type exactly, for example int and not long.
+                        // All other types use ReadValue: a direct cast, so the column's boxed type
+                        // must match the property type exactly, for example int and not long.
                         convAssstat = new CodeAssignStatement(cpref, convers);
                     }
 
@@ -254,8 +254,7 @@ namespace Minonex.ORM.Service
                 else
                 {
                     string retriveDType = "reader[\"_\"+queryRole.Alias+\"_" + fieldMeta.ColumnName + "\"]";
-                    CodeSnippetExpression converExpr = new CodeSnippetExpression(retriveDType);
-                    CodeCastExpression convers = new CodeCastExpression(fieldMeta.PropertyInfo.PropertyType, converExpr);
+                    CodeExpression convers = ReadValue(fieldMeta.PropertyInfo.PropertyType, retriveDType);
                     CodePropertyReferenceExpression cpref = new CodePropertyReferenceExpression(new CodeVariableReferenceExpression(parameter), fieldMeta.PropertyName);
                     CodeAssignStatement convAssstat=null;
                     // The branches here mirror the reference branch, but they read the field's own
@@ -307,6 +306,19 @@ namespace Minonex.ORM.Service
             }
 
             return method;
+        }
+
+        /// <summary>
+        /// 读取器值到属性类型：直接转换；Oracle 的每个 NUMBER 都以 decimal 返回，
+        /// 故如 Oracle 生成器的 FindByPrimaryKey 一样，整数由文本解析，bool 为大于 0 的数
+        /// </summary>
+        private CodeExpression ReadValue(Type type, string value)
+        {
+            if (dbType == DatabaseType.Oracle && type == typeof(bool))
+                return new CodeSnippetExpression("short.Parse(" + value + ".ToString())>0");
+            if (dbType == DatabaseType.Oracle && (type == typeof(short) || type == typeof(int) || type == typeof(long)))
+                return new CodeSnippetExpression(type.Name + ".Parse(" + value + ".ToString())");
+            return new CodeCastExpression(type, new CodeSnippetExpression(value));
         }
     }
 }

@@ -222,11 +222,13 @@ namespace Minonex.ORM.Base
         }
 
         /// <summary>
-        /// 引用角色连接父角色的外键列，子对象角色以子表外键连接父角色的主键
+        /// 引用角色连接父角色的外键列，子对象角色以子表外键连接父角色的主键；
+        /// Oracle 不接受以 _ 开头的未加引号别名，故为其加双引号
         /// </summary>
-        private static void AddRoleStruct(List<RoleSqlStruct> sqlStructs, QueryRole queryRole, string joinCondition)
+        private void AddRoleStruct(List<RoleSqlStruct> sqlStructs, QueryRole queryRole, string joinCondition)
         {
             MetaData md = MetaDataManager.GetMetadata(queryRole.Type);
+            string quote = pp.DatabaseType == DatabaseType.Oracle ? "\"" : "";
             RoleSqlStruct roleStruct = new RoleSqlStruct();
             roleStruct.TableName = md.MapTable;
             roleStruct.Alias = queryRole.Alias;
@@ -234,7 +236,7 @@ namespace Minonex.ORM.Base
             foreach (FieldMetaData fm in md.FieldMetaDatas.Values)
             {
                 if (!fm.IsSubObject)
-                    roleStruct.Columns.Add(queryRole.Alias + "." + fm.ColumnName + " AS _" + queryRole.Alias + "_" + fm.ColumnName);
+                    roleStruct.Columns.Add(queryRole.Alias + "." + fm.ColumnName + " AS " + quote + "_" + queryRole.Alias + "_" + fm.ColumnName + quote);
             }
             sqlStructs.Add(roleStruct);
 
@@ -256,6 +258,10 @@ namespace Minonex.ORM.Base
             }
         }
 
+        /// <summary>
+        /// 每个连接都把它之前的连接括起来：((A a LEFT JOIN B b ON …) LEFT JOIN C c ON …)，
+        /// 有两个以上连接时 Access 只接受这种写法
+        /// </summary>
         private string BuildRoleSql(QueryRole queryRole, string filter)
         {
             List<RoleSqlStruct> sqlStructs = new List<RoleSqlStruct>();
@@ -268,7 +274,7 @@ namespace Minonex.ORM.Base
                 if (roleStruct.JoinCondition == null)
                     from.Append(roleStruct.TableName).Append(" ").Append(roleStruct.Alias);
                 else
-                    from.Append(" LEFT JOIN ").Append(roleStruct.TableName).Append(" ").Append(roleStruct.Alias).Append(" ON ").Append(roleStruct.JoinCondition);
+                    from.Insert(0, "(").Append(" LEFT JOIN ").Append(roleStruct.TableName).Append(" ").Append(roleStruct.Alias).Append(" ON ").Append(roleStruct.JoinCondition).Append(")");
             }
             return "SELECT " + string.Join(",", columns.ToArray()) + " FROM " + from + Where(filter);
         }

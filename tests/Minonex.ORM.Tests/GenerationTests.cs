@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -43,6 +45,42 @@ namespace Minonex.ORM.Tests
             Assembly assembly;
             Assert.DoesNotContain("using ;", Generate(DatabaseType.MYSQL, out assembly));
             Assert.NotNull(assembly.GetType("Minonex.ORM.PersistenceManagerImp.MYSQLOrderPersistenceManager"));
+        }
+
+        [Fact]
+        public void OracleManagersTakeNumbersAsDecimal()
+        {
+            Assembly assembly;
+            string source = Generate(DatabaseType.Oracle, out assembly);
+            Assert.Contains("order.OrderId = Convert.ToInt32(this.ExecuteScaler(cmdText, null));", source);
+            Assert.Contains("return (Convert.ToInt32(dao.ExecuteScalar(cmdText, qpc)) > 0);", source);
+            Assert.Contains("qpc[i].ParameterName = qpc[i].ParameterName.Replace(\"@\", \"\");", source);
+
+            DatabaseProperty oracle = new DatabaseProperty();
+            oracle.DatabaseType = DatabaseType.Oracle;
+            oracle.ConnectionString = "Data Source=ORCL";
+            PersistenceManager<Order> pm = (PersistenceManager<Order>)Activator.CreateInstance(assembly.GetType("Minonex.ORM.PersistenceManagerImp.OracleOrderPersistenceManager"), oracle);
+            QueryRole role = new QueryRole(typeof(Order), "o");
+            List<RoleSqlStruct> structs = new List<RoleSqlStruct>();
+            pm.GetRoleStruct(structs, role);
+            Assert.Contains("o.ORDER_ID AS \"_o_ORDER_ID\"", structs[0].Columns);
+
+            // Every NUMBER column as System.Data.OracleClient returns it.
+            DataTable table = new DataTable();
+            table.Columns.Add("_o_TITLE");
+            table.Columns.Add("_o_CREATED", typeof(DateTime));
+            foreach (string column in new string[] { "ORDER_ID", "QUANTITY", "TOTAL", "PAID", "CUSTOMER_ID" })
+                table.Columns.Add("_o_" + column, typeof(decimal));
+            table.Rows.Add("numbers", new DateTime(2010, 8, 16), 7m, 3m, 12.5m, 1m, 5m);
+            IDataReader reader = table.CreateDataReader();
+            reader.Read();
+            Order order = (Order)pm.PopulateEntity(reader, role);
+
+            Assert.Equal(7, order.OrderId);
+            Assert.Equal(3, order.Quantity);
+            Assert.Equal(12.5m, order.Total);
+            Assert.True(order.Paid);
+            Assert.Equal(5, order.Customer.CustomerId);
         }
 
         /// <summary>
