@@ -109,7 +109,9 @@ namespace Minonex.ORM.Service
             List<CodeStatement> statements = new List<CodeStatement>();
                 // For each collection property, one manager of the child type shares this
                 // manager's pp, dao and autoClose setting, and each element is inserted in index
-                // order. An empty collection emits the declaration but runs no insert.
+                // order. An empty collection emits the declaration but runs no insert. Each
+                // collection is wrapped in its own braces, as each reference is, so two
+                // collections of the same child type can declare the same variable name.
                 foreach(string subobjProperty in meta.SubObjects)
                 {
                     FieldMetaData fm2=meta.FieldMetaDatas[subobjProperty];
@@ -118,6 +120,7 @@ namespace Minonex.ORM.Service
                     string preManagerTypeName
                     =dbType.ToString()+fm2.SubObjectType.Name+"PersistenceManager";
                     string preManagerVariable="m_"+fm2.SubObjectType.Name;
+                    statements.Add(new CodeSnippetStatement("\t\t\t\t" + "{"));
                     statements.Add(new CodeSnippetStatement("\t\t\t\t"
                         +preManagerTypeName+" "+
                         preManagerVariable+"=new "+preManagerTypeName+"(this.pp,this.dao);"));
@@ -138,6 +141,7 @@ namespace Minonex.ORM.Service
                         "PersistNew("
                         + entityName + "." +fm2.PropertyName +"[i]);"));
                     statements.Add(loop);
+                    statements.Add(new CodeSnippetStatement("\t\t\t\t" + "}"));
                 }
             return statements;
         }
@@ -365,14 +369,15 @@ namespace Minonex.ORM.Service
         private List<CodeStatement> GeneratePersistWithChilren(string entityName)
         {
             List<CodeStatement> statements = new List<CodeStatement>();
-            // Mirrors the insert version, but calls Persist on each child element, so the
-            // generated code updates existing children rather than inserting them.
+            // Mirrors the insert version, braces included, but calls Persist on each child
+            // element, so the generated code updates existing children rather than inserting them.
             foreach (string subobjProperty in meta.SubObjects)
             {
                 FieldMetaData fm2 = meta.FieldMetaDatas[subobjProperty];
                 string preManagerTypeName
                 = dbType.ToString() + fm2.SubObjectType.Name + "PersistenceManager";
                 string preManagerVariable = "m_" + fm2.SubObjectType.Name;
+                statements.Add(new CodeSnippetStatement("\t\t\t\t" + "{"));
                 statements.Add(new CodeSnippetStatement("\t\t\t\t"
                     + preManagerTypeName + " " +
                     preManagerVariable + "=new " + preManagerTypeName + "(this.pp,this.dao);"));
@@ -391,6 +396,7 @@ namespace Minonex.ORM.Service
                     preManagerVariable + ".Persist(" + entityName + "." +
                     fm2.PropertyName + "[i]);"));
                 statements.Add(loop);
+                statements.Add(new CodeSnippetStatement("\t\t\t\t" + "}"));
             }
             return statements;
         }

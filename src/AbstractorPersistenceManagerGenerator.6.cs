@@ -260,6 +260,7 @@ namespace Minonex.ORM.Service
             //看是否需要生成 filter and qpc
 
             bool generateFilter = true;  //用于判断什么时候生成 那个 filter
+            List<Type> declaredManagers = new List<Type>();
 
             foreach (string fieldName in meta.SubObjects)
             {
@@ -283,11 +284,13 @@ namespace Minonex.ORM.Service
 
 
                 // A child of the entity's own type needs no separate manager, because the
-                // generated code queries through this.
-                if (!object.Equals(meta.EntityType, meta.FieldMetaDatas[fieldName].SubObjectType))
+                // generated code queries through this. One manager serves every collection of
+                // the same child type, as the variable is named after that type.
+                if (!object.Equals(meta.EntityType, meta.FieldMetaDatas[fieldName].SubObjectType) && !declaredManagers.Contains(fmd.SubObjectType))
                 {
                     //部分一 :生成当前实体的 SupPersistenceManager, 如果是自身的类型,则不生成
                     cmm.Statements.Add(createSubPersistenceManager);
+                    declaredManagers.Add(fmd.SubObjectType);
                 }
 
                 //------------------------
@@ -442,10 +445,12 @@ namespace Minonex.ORM.Service
                 CodeVariableDeclarationStatement createSubPersistenceManager = new CodeVariableDeclarationStatement(persistenceManager,
                     subEntityName, new CodeObjectCreateExpression(persistenceManager, cfre));
 
+                // The manager is declared inside the matching block, so two collections of the
+                // same child type do not declare the same variable twice.
                 if (!object.Equals(meta.EntityType, meta.FieldMetaDatas[fieldName].SubObjectType))
                 {
                     //部分一 :生成当前实体的 SupPersistenceManager, 如果是自身的类型,则不生成
-                    cmm.Statements.Add(createSubPersistenceManager);
+                    ccs.TrueStatements.Add(createSubPersistenceManager);
                 }
 
                 //------------------------

@@ -40,8 +40,9 @@ namespace Minonex.ORM.Service
                 // and "PersistenceManager", so a generated class with that name must exist.
                 string pmstr = dbType + fm.SubObjectType.Name + "PersistenceManager";
 
-                // The local variable is the child type name with its first letter lower-cased. Two
-                // children of the same type would emit duplicate declarations.
+                // The local variable is the child type name with its first letter lower-cased. It is
+                // declared inside the type's if block, so two children of the same type do not
+                // emit duplicate declarations.
                 string pm = fm.SubObjectType.Name;
                 first = pm[0].ToString().ToLower();
                 pm = pm.Remove(0, 1);
@@ -58,10 +59,9 @@ namespace Minonex.ORM.Service
                 bool isSelf = object.Equals(meta.EntityType, meta.FieldMetaDatas[name].SubObjectType);
                 if (!isSelf)
                 {
-                    // The manager declaration goes into the method body ahead of all the if
-                    // blocks, not inside its branch, so the generated method builds one manager
-                    // per non-self child type on every call, whatever K is.
-                    method.Statements.Add(varStatement);
+                    // The manager declaration goes into its branch, so the generated method
+                    // builds only the manager of the matching child type.
+                    ifstatemnet.TrueStatements.Add(varStatement);
                 }
 
                 // The filter compares the foreign key column with a parameter of the same name

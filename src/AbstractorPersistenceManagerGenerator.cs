@@ -74,9 +74,8 @@ namespace Minonex.ORM.Service
 		{
 		    if(allType[i].Namespace==meta.EntityType.Namespace)
 			{
-				// BaseType is null for interfaces, so an interface in the entity namespace would
-				// throw here.
-				if(!allType[i].BaseType.Equals(typeof(Object))) 
+				// BaseType is null for interfaces, which have no base class to add.
+				if(allType[i].BaseType!=null && !allType[i].BaseType.Equals(typeof(Object))) 
 				{
 					cmpparam.ReferencedAssemblies.Add(allType[i].BaseType.Assembly.Location);
 				}

@@ -26,7 +26,7 @@ namespace Minonex.ORM.Tests
             Assembly assembly;
             string source = Generate(db, out assembly);
 
-            Assert.Equal(5, assembly.GetTypes().Length);
+            Assert.Equal(7, assembly.GetTypes().Length);
             Assert.NotNull(assembly.GetType("Minonex.ORM.PersistenceManagerImp." + db + "OrderItemPersistenceManager"));
             foreach (string text in new string[] { insert, update, delete, select, parameter })
             {
@@ -35,12 +35,13 @@ namespace Minonex.ORM.Tests
         }
 
         [Fact]
-        public void ACompilerMadeTypeInTheGlobalNamespaceGetsNoImport()
+        public void ACompilerMadeTypeInTheGlobalNamespaceGetsNoImportAndAnInterfaceNoReference()
         {
             // For this initializer the compiler adds <PrivateImplementationDetails> to the global
             // namespace of this assembly, which holds the entities.
             int[] steps = { 1, 2, 3, 4, 5, 6, 7, 8 };
             Assert.Contains(typeof(Order).Assembly.GetTypes(), delegate(Type type) { return type.Namespace == null; });
+            Assert.True(typeof(INamed).IsInterface && typeof(INamed).Namespace == typeof(Order).Namespace);
 
             Assembly assembly;
             Assert.DoesNotContain("using ;", Generate(DatabaseType.MYSQL, out assembly));

@@ -153,6 +153,26 @@ namespace Minonex.ORM.Tests
         }
 
         [Fact]
+        public void TwoCollectionsOfOneChildTypeKeepToTheirOwnForeignKeys()
+        {
+            Account account = new Account();
+            account.Name = "two collections";
+            account.Outgoing = new List<Payment>();
+            account.Outgoing.Add(new Payment());
+            account.Incoming = new List<Payment>();
+            account.Incoming.Add(new Payment());
+            account.Incoming.Add(new Payment());
+            Assert.True(TestDatabase.Manager<Account>().PersistNew(account, PersistOptions.IncludeChildren));
+            Assert.Equal(2, Count("SELECT COUNT(*) FROM PAYMENTS WHERE TO_ACCOUNT_ID=" + account.AccountId));
+
+            Account loaded = new Account();
+            loaded.AccountId = account.AccountId;
+            Assert.True(TestDatabase.Manager<Account>().GetChildren(loaded));
+            Assert.Equal(account.Outgoing[0].PaymentId, Assert.Single(loaded.Outgoing).PaymentId);
+            Assert.Equal(2, loaded.Incoming.Count);
+        }
+
+        [Fact]
         public void DeleteChildAndCascadingDeletes()
         {
             PersistenceManager<Order> pm = TestDatabase.Manager<Order>();
