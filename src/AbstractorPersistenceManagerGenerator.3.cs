@@ -208,14 +208,16 @@ namespace Minonex.ORM.Service
             method.Parameters.Add(new CodeParameterDeclarationExpression(meta.EntityType, entityName));
             method.Parameters.Add(new CodeParameterDeclarationExpression("PersistOptions", "option"));
 
-            method.Statements.Add(new CodeSnippetStatement("\t\t\tDelete("+ entityName +");"));
             //如果选项为级联删除子对象
+            // Children go first, for IncludeChildren and for Full, since their rows refer to the
+            // entity's row; references go after it, since the entity's row refers to theirs.
             CodeConditionStatement ifDeleteChildren = new CodeConditionStatement();
-            ifDeleteChildren.Condition = new CodeSnippetExpression("option==PersistOptions.IncludeChildren");
+            ifDeleteChildren.Condition = new CodeSnippetExpression("option==PersistOptions.IncludeChildren || option==PersistOptions.Full");
             List<CodeStatement> deleteChildren = GenerateDeleteWithChilren(entityName);
             foreach (CodeStatement st in deleteChildren)
                 ifDeleteChildren.TrueStatements.Add(st);
             method.Statements.Add(ifDeleteChildren);
+            method.Statements.Add(new CodeSnippetStatement("\t\t\tbool flag = Delete("+ entityName +");"));
             //如果选项为级联删除引用对象
             CodeConditionStatement ifDelReference = new CodeConditionStatement();
             ifDelReference.Condition = new CodeSnippetExpression("option==PersistOptions.IncludeReference");
@@ -227,14 +229,12 @@ namespace Minonex.ORM.Service
             //如果选项为完整删除
             CodeConditionStatement ifFull = new CodeConditionStatement();
             ifFull.Condition = new CodeSnippetExpression("option==PersistOptions.Full");
-            foreach (CodeStatement st in deleteChildren)
-                ifFull.TrueStatements.Add(st);
             foreach (CodeStatement st in delRefer)
                 ifFull.TrueStatements.Add(st);
             method.Statements.Add(ifFull);
             
             //返回成功
-            CodeMethodReturnStatement stmt = new CodeMethodReturnStatement(new CodePrimitiveExpression(true));
+            CodeMethodReturnStatement stmt = new CodeMethodReturnStatement(new CodeVariableReferenceExpression("flag"));
             method.Statements.Add(stmt);
             return method;
         }

@@ -30,8 +30,8 @@ namespace Minonex.ORM.Service
             name = name2 + name;
             prp.Parameters.Add(new CodeParameterDeclarationExpression(meta.EntityType, name));
             prp.Parameters.Add(new CodeParameterDeclarationExpression("PersistOptions", "option"));
-            // 转发到标准的FindByPrimaryKey
-            prp.Statements.Add(new CodeSnippetStatement("\t\t\tFindByPrimaryKey(" + name + ");"));
+            // 转发到标准的FindByPrimaryKey; a key without a row loads nothing more
+            prp.Statements.Add(new CodeSnippetStatement("\t\t\tif (!FindByPrimaryKey(" + name + ")) return false;"));
             // if (option==PersistOptions.IncludeChildren) this.GetChildren(entity)
             CodeConditionStatement c1 = new CodeConditionStatement();
             c1.Condition = new CodeSnippetExpression("option==PersistOptions.IncludeChildren");

@@ -84,6 +84,11 @@ namespace Minonex.ORM.Tests
             Assert.Equal(3, full.Items.Count);
             Assert.Single(full.Notes);
             Assert.Equal("customer of find with option", full.Customer.Name);
+
+            Order missing = new Order();
+            missing.OrderId = -1;
+            Assert.False(pm.FindByPrimaryKey(missing, PersistOptions.Full));
+            Assert.Null(missing.Items);
         }
 
         [Fact]
@@ -181,7 +186,16 @@ namespace Minonex.ORM.Tests
             Assert.Equal(0, TestDatabase.Manager<Customer>().DeleteChild(order.Customer, typeof(OrderItem)));
 
             Order children = NewOrderWithItems("delete children", PersistOptions.IncludeChildren);
-            Assert.True(pm.Delete(children, PersistOptions.IncludeChildren));
+            // With the items' foreign key enforced, they must go before their order.
+            TestDatabase.Execute("default", "SET foreign_key_checks=0; ALTER TABLE ORDER_ITEMS ADD CONSTRAINT ITEMS_ORDER FOREIGN KEY (ORDER_ID) REFERENCES ORDERS (ORDER_ID); SET foreign_key_checks=1");
+            try
+            {
+                Assert.True(pm.Delete(children, PersistOptions.IncludeChildren));
+            }
+            finally
+            {
+                TestDatabase.Execute("default", "ALTER TABLE ORDER_ITEMS DROP FOREIGN KEY ITEMS_ORDER");
+            }
             Assert.Equal(0, Count("SELECT COUNT(*) FROM ORDERS WHERE ORDER_ID=" + children.OrderId));
             Assert.Equal(0, Count("SELECT COUNT(*) FROM ORDER_NOTES WHERE ORDER_ID=" + children.OrderId));
             Assert.Equal(1, Count("SELECT COUNT(*) FROM CUSTOMERS WHERE CUSTOMER_ID=" + children.Customer.CustomerId));
