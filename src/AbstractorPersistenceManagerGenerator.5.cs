@@ -209,7 +209,8 @@ namespace Minonex.ORM.Service
 
                     CodeSnippetExpression converExpr = new CodeSnippetExpression("reader[\"_\"+queryRole.Alias+\"_" + fieldMeta.ForeignKey + "\"]");
                     MetaData metadata = MetaDataManager.GetMetadata(fieldMeta.ReferenceType);
-                    CodeExpression convers = ReadValue(metadata.FieldMetaDatas[metadata.PrimaryKeys[0]].PropertyInfo.PropertyType, converExpr.Value);
+                    Type keyType = metadata.FieldMetaDatas[metadata.PrimaryKeys[0]].PropertyInfo.PropertyType;
+                    CodeExpression convers = ReadValue(keyType, converExpr.Value);
                     // The placeholder gets only its key, taken from this entity's foreign key
                     // column. Its other fields stay at their defaults.
                     CodePropertyReferenceExpression cpref = new CodePropertyReferenceExpression(new CodePropertyReferenceExpression(new CodeVariableReferenceExpression(parameter), fieldMeta.PropertyName), fieldMeta.PrimaryKey);
@@ -218,19 +219,19 @@ namespace Minonex.ORM.Service
                     // then Parse. This converts provider values whose boxed type differs from the
                     // property type, where a direct unboxing cast would throw
                     // InvalidCastException.
-                    if (fieldMeta.PropertyInfo.PropertyType == typeof(decimal))
+                    if (keyType == typeof(decimal))
                     {
                         string toBeExecCon = "decimal.Parse(reader[\"_\"+queryRole.Alias+\"_" + fieldMeta.ForeignKey + "\"].ToString())";
                        CodeSnippetExpression codeSnippetExpression = new CodeSnippetExpression(toBeExecCon);
                         convAssstat = new CodeAssignStatement(cpref, codeSnippetExpression);
                     }
-                    else if (fieldMeta.PropertyInfo.PropertyType == typeof(float))
+                    else if (keyType == typeof(float))
                     {
                         string toBeExecCon = "float.Parse(reader[\"_\"+queryRole.Alias+\"_" + fieldMeta.ForeignKey + "\"].ToString())";
                         CodeSnippetExpression codeSnippetExpression = new CodeSnippetExpression(toBeExecCon);
                         convAssstat = new CodeAssignStatement(cpref, codeSnippetExpression);
                     }
-                    else if (fieldMeta.PropertyInfo.PropertyType == typeof(double))
+                    else if (keyType == typeof(double))
                     {
                         string toBeExecCon = "double.Parse(reader[\"_\"+queryRole.Alias+\"_" + fieldMeta.ForeignKey + "\"].ToString())";
                         CodeSnippetExpression codeSnippetExpression = new CodeSnippetExpression(toBeExecCon);

@@ -438,25 +438,27 @@ namespace Minonex.ORM.Service {
                         CodeIndexerExpression idxer = new CodeIndexerExpression(new CodeVariableReferenceExpression("reader"), new CodePrimitiveExpression(metaData.ForeignKey));
                         MetaData mdManager = MetaDataManager.GetMetadata(metaData.ReferenceType);
                         // The cast target is the referenced type's first primary key type, so only
-                        // single-column foreign keys are filled.
-                        CodeCastExpression cast = new CodeCastExpression(mdManager.FieldMetaDatas[mdManager.PrimaryKeys[0]].PropertyInfo.PropertyType, idxer);
+                        // single-column foreign keys are filled. The parse branches below test the
+                        // same key type.
+                        Type keyType = mdManager.FieldMetaDatas[mdManager.PrimaryKeys[0]].PropertyInfo.PropertyType;
+                        CodeCastExpression cast = new CodeCastExpression(keyType, idxer);
                         CodePropertyReferenceExpression getID = new CodePropertyReferenceExpression(
                             new CodePropertyReferenceExpression(
                                 new CodeVariableReferenceExpression(entityName),
                                 metaData.PropertyName),
                             metaData.PrimaryKey);
                         CodeAssignStatement assign = null;
-                        if (metaData.PropertyInfo.PropertyType == typeof(decimal)) {
+                        if (keyType == typeof(decimal)) {
                             string code = "decimal.Parse(reader[\"" + metaData.ForeignKey + "\"].ToString())";
                             CodeSnippetExpression snippetCast = new CodeSnippetExpression(code);
                             assign = new CodeAssignStatement(getID, snippetCast);
                         }
-                        else if (metaData.PropertyInfo.PropertyType == typeof(float)) {
+                        else if (keyType == typeof(float)) {
                             string code = "float.Parse(reader[\"" + metaData.ForeignKey + "\"].ToString())";
                             CodeSnippetExpression snippetCast = new CodeSnippetExpression(code);
                             assign = new CodeAssignStatement(getID, snippetCast);
                         }
-                        else if (metaData.PropertyInfo.PropertyType == typeof(double)) {
+                        else if (keyType == typeof(double)) {
                             string code = "double.Parse(reader[\"" + metaData.ForeignKey + "\"].ToString())";
                             CodeSnippetExpression snippetCast = new CodeSnippetExpression(code);
                             assign = new CodeAssignStatement(getID, snippetCast);

@@ -86,9 +86,9 @@ namespace Minonex.ORM.Service
 		cmpparam.IncludeDebugInformation=true;		
 		CompilerResults	compilerResult=provider.CompileAssemblyFromDom(cmpparam,ccu);
 		
-		// Any entry in Errors, warnings included, aborts generation with every message
-		// concatenated into one exception.
-		if(compilerResult.Errors.Count>0)
+		// Any error aborts generation with every message, warnings included, concatenated into
+		// one exception; warnings alone keep the compiled assembly.
+		if(compilerResult.Errors.HasErrors)
 		{
 		    string errorString = "\n Complie Field,Errors:\n";
 			foreach(CompilerError er in compilerResult.Errors)
@@ -124,6 +124,7 @@ namespace Minonex.ORM.Service
 			
 			//≤Â»Î“¿¿µøÈ
 			Type[] allType = meta.EntityType.Assembly.GetTypes();
+			MetaData entityMeta = meta;
 			for(int i=0;i<allType.Length;i++)
 			{
 			// One import is added per type, so namespaces repeat; a type in the global namespace,
@@ -135,12 +136,13 @@ namespace Minonex.ORM.Service
 			if(!object.Equals(tmpattr,null))
 				{
 					// This reassigns the shared meta field, so every entity type that carries
-					// TableMapAttribute in the assembly gets its own class, and after the loop
-					// meta refers to the last such type, not the one passed to the constructor.
+					// TableMapAttribute in the assembly gets its own class; after the loop meta
+					// refers again to the type passed to the constructor.
 					meta = MetaDataManager.GetMetadata(allType[i]);
 				    nameSpace.Types.Add(GenerateClass());				
 				}
 			}
+			meta = entityMeta;
 			
 			return compileUnit;		
 		}
