@@ -289,7 +289,7 @@ namespace Minonex.ORM.Service
 				{
 					string propertyName=fm.PropertyName;
 					// Child collections are registered in subMaps by property name and foreign
-					// key; this two-argument constructor does not emit that registration.
+					// key.
 					codeCon.Statements.Add(new CodeMethodInvokeExpression(
 				new CodeMethodReferenceExpression(new CodeThisReferenceExpression(),"subMaps"),"Add",new CodePrimitiveExpression(fm.PropertyName) ,new CodePrimitiveExpression(fm.ForeignKey)));
 				}
@@ -346,6 +346,13 @@ namespace Minonex.ORM.Service
 					reference=new CodeFieldReferenceExpression(para,"referenceMaps");
 					invok=new CodeMethodInvokeExpression(new CodeMethodReferenceExpression(reference,"Add"),new CodePrimitiveExpression(columnName),new CodeTypeOfExpression(new CodeTypeReference(fm.ReferenceType)));
 					codeCon.Statements.Add(invok);
+				}
+				
+				//add child collection mapping
+				if(fm.IsSubObject)
+				{
+					codeCon.Statements.Add(new CodeMethodInvokeExpression(
+				new CodeMethodReferenceExpression(new CodeThisReferenceExpression(),"subMaps"),"Add",new CodePrimitiveExpression(fm.PropertyName) ,new CodePrimitiveExpression(fm.ForeignKey)));
 				}
 			}
 			// Both arguments go to the base constructor; table name and key are assigned in the
