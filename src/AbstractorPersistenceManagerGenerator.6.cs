@@ -114,8 +114,9 @@ namespace Minonex.ORM.Service
         #region 生成QueryPageObjects方法
 
         /// <summary>
-        /// Builds the QueryPageObjects override, which reads every row returned by the
-        /// simple-select command into a new entity and collects them into a list.
+        /// Builds the QueryPageObjects override, which reads the rows of page pageIndex (counted
+        /// from 0, pageSize rows a page) returned by the simple-select command, narrowed by the
+        /// filter and its parameters, each into a new entity, and collects them into a list.
         /// </summary>
         private CodeMemberMethod GenerateQueryPageObjects()
         {
@@ -175,6 +176,11 @@ namespace Minonex.ORM.Service
             }
 
             cmm.Statements.Add(varCmdText);
+            // With text commands a filter is appended after " WHERE ", as in QueryObjects(filter,
+            // qpc); its values travel in qpc either way.
+            if (ApplicationConfiguration.CommandType == CommandType.Text)
+                cmm.Statements.Add(new CodeConditionStatement(new CodeSnippetExpression("!string.IsNullOrEmpty(filter)"),
+                    new CodeSnippetStatement("\t\t\t\tcmdText = cmdText + \" WHERE \" + filter;")));
 
             //Open
             CodeMethodInvokeExpression invokeOpen = new CodeMethodInvokeExpression(
@@ -186,8 +192,9 @@ namespace Minonex.ORM.Service
                     new CodeMethodInvokeExpression(new CodeMethodReferenceExpression
                         (new CodeVariableReferenceExpression("dao"), "ExecuteReader"), 
                         new CodeSnippetExpression("CommandType." + ApplicationConfiguration.CommandType.ToString()), 
-                        new CodeVariableReferenceExpression("cmdText"), new CodePrimitiveExpression(null)));
+                        new CodeVariableReferenceExpression("cmdText"), new CodeArgumentReferenceExpression("qpc")));
             cmm.Statements.Add(varReader);
+            cmm.Statements.Add(new CodeVariableDeclarationStatement(typeof(int), "rowIndex", new CodePrimitiveExpression(0)));
 
             //指定跳转标记
             CodeLabeledStatement jumpLebel = new CodeLabeledStatement("JumpToLabel");
@@ -199,6 +206,10 @@ namespace Minonex.ORM.Service
             CodeConditionStatement whileReadRow = new CodeConditionStatement();
             whileReadRow.Condition = new CodeMethodInvokeExpression(new CodeVariableReferenceExpression("reader"), "Read");
 
+
+            // Rows before the page are counted and skipped.
+            whileReadRow.TrueStatements.Add(new CodeSnippetStatement("\t\t\t\trowIndex = rowIndex + 1;"));
+            whileReadRow.TrueStatements.Add(new CodeConditionStatement(new CodeSnippetExpression("rowIndex <= pageSize * pageIndex"), new CodeGotoStatement("JumpToLabel")));
 
             CodeObjectCreateExpression createEntity = new CodeObjectCreateExpression(meta.EntityType);
             CodeVariableDeclarationStatement entity = new CodeVariableDeclarationStatement(meta.EntityType, entityName, createEntity);
@@ -217,10 +228,12 @@ namespace Minonex.ORM.Service
 
             CodeGotoStatement gotoLebel = new CodeGotoStatement("JumpToLabel");
             // The goto must stay the last statement in the true branch so every row is added
-            // before the next Read.
-            whileReadRow.TrueStatements.Add(gotoLebel);
+            // before the next Read; it is skipped once the page is full.
+            whileReadRow.TrueStatements.Add(new CodeConditionStatement(new CodeSnippetExpression(listName + ".Count < pageSize"), gotoLebel));
 
             cmm.Statements.Add(whileReadRow);
+
+            cmm.Statements.Add(new CodeMethodInvokeExpression(new CodeVariableReferenceExpression("reader"), "Close"));
 
             //Close Connection object
             CodeMethodInvokeExpression invkeClose = new CodeMethodInvokeExpression(
