@@ -34,6 +34,9 @@ namespace Minonex.ORM.Tests
             order.OrderId = stored.OrderId;
             Assert.True(pm.FindByPrimaryKey(order));
             Assert.Equal("default manager", order.Title);
+            order.Quantity = 9;
+            Assert.True(pm.Persist(order, new string[] { "Title" }));
+            Assert.Equal(3, TestDatabase.Scalar("default", "SELECT QUANTITY FROM ORDERS WHERE ORDER_ID=" + stored.OrderId));
             order.Title = "persisted";
             Assert.True(pm.Persist(order));
             Assert.True(pm.GetChildren(order));
