@@ -14,7 +14,7 @@ namespace Minonex.ORM.Service
         /// Emits the generic GetChild&lt;K&gt; override. It has one if block per child collection,
         /// which queries the children by foreign key, stores them on the entity and returns them.
         /// </summary>
-        CodeMemberMethod GenerateGetChildrenByChildrenType2()
+        CodeMemberMethod GenerateGetChildGeneric()
         {
             CodeMemberMethod method = new CodeMemberMethod();
             method.Name = "GetChild<K>";
@@ -196,7 +196,7 @@ namespace Minonex.ORM.Service
         /// Emits GetReference with a Type argument. It loads only the reference whose declared type
         /// equals refType, returns true, and throws when none matches.
         /// </summary>
-        CodeMemberMethod GenerateGetReferenceByParent()
+        CodeMemberMethod GenerateGetReferenceByType()
         {
             CodeMemberMethod method = new CodeMemberMethod();
             method.Name = "GetReference";
@@ -250,7 +250,7 @@ namespace Minonex.ORM.Service
         /// Generic form of the method above. It takes the type from K and returns the reference
         /// property after loading it, instead of returning true.
         /// </summary>
-        CodeMemberMethod GenerateGetReferenceByParent2()
+        CodeMemberMethod GenerateGetReferenceGeneric()
         {
             CodeMemberMethod method = new CodeMemberMethod();
             method.Name = "GetReference<K>";

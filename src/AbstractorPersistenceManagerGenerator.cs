@@ -182,8 +182,8 @@ namespace Minonex.ORM.Service
 			
 			classType.Comments.Add(GeneratePersistenceManagerComment(meta.EntityType.Name));
 			classType.Members.Add(GenerateConstructor());
-			classType.Members.Add(GenerateConstructor2());
-			classType.Members.Add(GenerateConstructor3());
+			classType.Members.Add(GenerateConstructorWithProperty());
+			classType.Members.Add(GenerateConstructorWithDataAccess());
 			classType.Members.Add(GenerateDispose());			
 
 			classType.Members.Add(GenerateFindByPrimaryKey());
@@ -203,11 +203,11 @@ namespace Minonex.ORM.Service
 			classType.Members.Add(GenerateQueryObjectsWithSql());
 			classType.Members.Add(GeneratePopulateEntity());
 			classType.Members.Add(GenerateGetReference());
-			classType.Members.Add(GenerateGetReferenceByParent());
-			classType.Members.Add(GenerateGetReferenceByParent2());
+			classType.Members.Add(GenerateGetReferenceByType());
+			classType.Members.Add(GenerateGetReferenceGeneric());
 			classType.Members.Add(GenerateGetChildren());
 			classType.Members.Add(GenerateGetChildrenByChildrenType());
-			classType.Members.Add(GenerateGetChildrenByChildrenType2());
+			classType.Members.Add(GenerateGetChildGeneric());
 			classType.Members.Add(GenerateGetPersistenceManager());
 			classType.Members.Add(GenerateConvertFromDataRow());
 			classType.Members.Add(GenerateConvertToDataRow());
@@ -234,7 +234,7 @@ namespace Minonex.ORM.Service
 		/// …Ë÷√µ±«∞¿‡µƒππ‘Ï∫Ø ˝£Œ
 		/// </summary>
 		/// <returns></returns>
-		private CodeConstructor GenerateConstructor2()
+		private CodeConstructor GenerateConstructorWithProperty()
 		{
 			CodeConstructor codeCon=new CodeConstructor();
 			codeCon.Parameters.Add(new CodeParameterDeclarationExpression(
@@ -304,7 +304,7 @@ namespace Minonex.ORM.Service
 		/// …Ë÷√µ±«∞¿‡µƒππ‘Ï∫Ø ˝£Û
 		/// </summary>
 		/// <returns></returns>
-		private CodeConstructor GenerateConstructor3()
+		private CodeConstructor GenerateConstructorWithDataAccess()
 		{
 			CodeConstructor codeCon=new CodeConstructor();
 			codeCon.Parameters.Add(new CodeParameterDeclarationExpression(
