@@ -17,44 +17,44 @@ namespace Minonex.ORM.Service
         private CodeMemberMethod GenerateFindByPrimaryKeyWithOption()
         {
             // 生成 FindByPrimaryKey
-            CodeMemberMethod prp = new CodeMemberMethod();
-            prp.Name = "FindByPrimaryKey";
-            prp.Attributes = MemberAttributes.Public | MemberAttributes.Override;
-            prp.ReturnType = new CodeTypeReference(typeof(Boolean));
+            CodeMemberMethod method = new CodeMemberMethod();
+            method.Name = "FindByPrimaryKey";
+            method.Attributes = MemberAttributes.Public | MemberAttributes.Override;
+            method.ReturnType = new CodeTypeReference(typeof(Boolean));
             //参数 
             string name = meta.EntityType.Name;
             // Builds the parameter name by lowercasing only the first character of the entity type
             // name, so "Order" becomes "order". An empty type name would throw on name[0].
-            string name2 = name[0].ToString().ToLower();
+            string firstLetter = name[0].ToString().ToLower();
             name = name.Remove(0, 1);
-            name = name2 + name;
-            prp.Parameters.Add(new CodeParameterDeclarationExpression(meta.EntityType, name));
-            prp.Parameters.Add(new CodeParameterDeclarationExpression("PersistOptions", "option"));
+            name = firstLetter + name;
+            method.Parameters.Add(new CodeParameterDeclarationExpression(meta.EntityType, name));
+            method.Parameters.Add(new CodeParameterDeclarationExpression("PersistOptions", "option"));
             // 转发到标准的FindByPrimaryKey; a key without a row loads nothing more
-            prp.Statements.Add(new CodeSnippetStatement("\t\t\tif (!FindByPrimaryKey(" + name + ")) return false;"));
+            method.Statements.Add(new CodeSnippetStatement("\t\t\tif (!FindByPrimaryKey(" + name + ")) return false;"));
             // if (option==PersistOptions.IncludeChildren) this.GetChildren(entity)
-            CodeConditionStatement c1 = new CodeConditionStatement();
-            c1.Condition = new CodeSnippetExpression("option==PersistOptions.IncludeChildren");
-            c1.TrueStatements.Add(new CodeSnippetStatement("\t\t\t    this.GetChildren(" + name + ");"));
-            prp.Statements.Add(c1);
+            CodeConditionStatement ifChildren = new CodeConditionStatement();
+            ifChildren.Condition = new CodeSnippetExpression("option==PersistOptions.IncludeChildren");
+            ifChildren.TrueStatements.Add(new CodeSnippetStatement("\t\t\t    this.GetChildren(" + name + ");"));
+            method.Statements.Add(ifChildren);
             // if (option==PersistOptions.IncludeReference) this.GetReference(entity)
-            CodeConditionStatement c2 = new CodeConditionStatement();
-            c2.Condition = new CodeSnippetExpression("option==PersistOptions.IncludeReference");
-            c2.TrueStatements.Add(new CodeSnippetStatement("\t\t\t    this.GetReference(" + name + ");"));
-            prp.Statements.Add(c2);
+            CodeConditionStatement ifReference = new CodeConditionStatement();
+            ifReference.Condition = new CodeSnippetExpression("option==PersistOptions.IncludeReference");
+            ifReference.TrueStatements.Add(new CodeSnippetStatement("\t\t\t    this.GetReference(" + name + ");"));
+            method.Statements.Add(ifReference);
             // if (option==PersistOptions.Full) this.GetChildren(entity) this.GetReference
-            CodeConditionStatement c3 = new CodeConditionStatement();
-            c3.Condition = new CodeSnippetExpression("option==PersistOptions.Full");
+            CodeConditionStatement ifFull = new CodeConditionStatement();
+            ifFull.Condition = new CodeSnippetExpression("option==PersistOptions.Full");
             // Full does both loads, children first and then references. Since the three tests
             // compare one value, at most one of these ifs runs.
-            c3.TrueStatements.Add(new CodeSnippetStatement("\t\t\t    this.GetChildren(" + name + ");"));
-            c3.TrueStatements.Add(new CodeSnippetStatement("\t\t\t    this.GetReference(" + name + ");"));
-            prp.Statements.Add(c3);
+            ifFull.TrueStatements.Add(new CodeSnippetStatement("\t\t\t    this.GetChildren(" + name + ");"));
+            ifFull.TrueStatements.Add(new CodeSnippetStatement("\t\t\t    this.GetReference(" + name + ");"));
+            method.Statements.Add(ifFull);
             //return true
-            CodeMethodReturnStatement mr = new CodeMethodReturnStatement(new CodePrimitiveExpression(true));
-            prp.Statements.Add(mr);
+            CodeMethodReturnStatement returnTrue = new CodeMethodReturnStatement(new CodePrimitiveExpression(true));
+            method.Statements.Add(returnTrue);
 
-            return prp;
+            return method;
         }
 
         /// <summary>
@@ -72,9 +72,9 @@ namespace Minonex.ORM.Service
             mem.ReturnType = new CodeTypeReference(returnTypeName);
             // Local names come from ClassName with its first letter lowercased. The list is that
             // name plus "EntityList", so "Customer" gives "customer" and "customerEntityList".
-            string s = meta.ClassName; string s2 = s[0].ToString().ToLower(); s = s.Remove(0, 1); s = s2 + s;
+            string entityName = meta.ClassName; string firstLetter = entityName[0].ToString().ToLower(); entityName = entityName.Remove(0, 1); entityName = firstLetter + entityName;
             // variable statement
-            string entityListName = s + "EntityList";
+            string entityListName = entityName + "EntityList";
             CodeObjectCreateExpression oce = new CodeObjectCreateExpression(returnTypeName);
             CodeVariableDeclarationStatement vd = new CodeVariableDeclarationStatement(returnTypeName, entityListName, oce);
             mem.Statements.Add(vd);
@@ -126,20 +126,20 @@ namespace Minonex.ORM.Service
             CodeExpression readExp = new CodeMethodInvokeExpression(new CodeVariableReferenceExpression("reader"), "Read", new CodeExpression[] { });
             condStat.Condition = readExp;
             // ***** object value <entity>=new Entity();
-            CodeObjectCreateExpression code01 = new CodeObjectCreateExpression(meta.EntityType);
+            CodeObjectCreateExpression createEntity = new CodeObjectCreateExpression(meta.EntityType);
             // A new entity is declared inside the loop body, so every row adds a distinct object
             // to the list rather than overwriting one instance.
-            CodeVariableDeclarationStatement code02 = new CodeVariableDeclarationStatement(meta.EntityType, s, code01);
-            condStat.TrueStatements.Add(code02);
+            CodeVariableDeclarationStatement entityDeclaration = new CodeVariableDeclarationStatement(meta.EntityType, entityName, createEntity);
+            condStat.TrueStatements.Add(entityDeclaration);
             // 读取对象
-            CodeStatement[] cs = GenerateReadEntity(s);
+            CodeStatement[] cs = GenerateReadEntity(entityName);
             foreach (CodeStatement cstat in cs)
             {
                 condStat.TrueStatements.Add(cstat);
             }
             // entitylist.add(entity)
             CodeExpression addTheRow = new CodeMethodInvokeExpression(
-                new CodeMethodReferenceExpression(new CodeVariableReferenceExpression(entityListName), "Add"), new CodeVariableReferenceExpression(s));
+                new CodeMethodReferenceExpression(new CodeVariableReferenceExpression(entityListName), "Add"), new CodeVariableReferenceExpression(entityName));
             condStat.TrueStatements.Add(addTheRow);
             // goto JumpTolabel;
             CodeGotoStatement cgs = new CodeGotoStatement("JumpToLabel");
@@ -176,8 +176,8 @@ namespace Minonex.ORM.Service
             mem.Name = "QueryObjects";
             mem.Attributes = MemberAttributes.Public | MemberAttributes.Override;
             mem.ReturnType = new CodeTypeReference(returnTypeName);
-            string s = meta.ClassName; string s2 = s[0].ToString().ToLower(); s = s.Remove(0, 1); s = s2 + s;
-            string entityListName = s + "EntityList";
+            string entityName = meta.ClassName; string firstLetter = entityName[0].ToString().ToLower(); entityName = entityName.Remove(0, 1); entityName = firstLetter + entityName;
+            string entityListName = entityName + "EntityList";
             // parameters
             mem.Parameters.Add(new CodeParameterDeclarationExpression("System.String", "filter"));
             mem.Parameters.Add(new CodeParameterDeclarationExpression("Minonex.Data.QueryParameterCollection", "qpc"));
@@ -220,18 +220,18 @@ namespace Minonex.ORM.Service
 
             // The builder starts from the generated SELECT, then appends " WHERE " and the filter
             // text. For example, "SELECT ... FROM T" becomes "SELECT ... FROM T WHERE Id=@Id".
-            CodeVariableDeclarationStatement soelution = new CodeVariableDeclarationStatement("System.Text.StringBuilder", "builder",
+            CodeVariableDeclarationStatement builderDeclaration = new CodeVariableDeclarationStatement("System.Text.StringBuilder", "builder",
                 new CodeObjectCreateExpression(typeof(System.Text.StringBuilder), new CodeVariableReferenceExpression("cmdText")));
-            whereCS.TrueStatements.Add(soelution);
-            CodeExpression add1 = new CodeMethodInvokeExpression(new CodeVariableReferenceExpression("builder"), "Append", new CodePrimitiveExpression(" WHERE "));
-            whereCS.TrueStatements.Add(add1);
+            whereCS.TrueStatements.Add(builderDeclaration);
+            CodeExpression appendWhere = new CodeMethodInvokeExpression(new CodeVariableReferenceExpression("builder"), "Append", new CodePrimitiveExpression(" WHERE "));
+            whereCS.TrueStatements.Add(appendWhere);
             // The filter is inserted verbatim into the SQL text. Values are meant to travel in qpc
             // as parameters.
-            CodeExpression add2 = new CodeMethodInvokeExpression(new CodeVariableReferenceExpression("builder"), "Append", new CodeArgumentReferenceExpression("filter"));
-            whereCS.TrueStatements.Add(add2);
-            CodeAssignStatement sss = new CodeAssignStatement(new CodeVariableReferenceExpression("cmdText"),
+            CodeExpression appendFilter = new CodeMethodInvokeExpression(new CodeVariableReferenceExpression("builder"), "Append", new CodeArgumentReferenceExpression("filter"));
+            whereCS.TrueStatements.Add(appendFilter);
+            CodeAssignStatement assignCmdText = new CodeAssignStatement(new CodeVariableReferenceExpression("cmdText"),
                 new CodeMethodInvokeExpression(new CodeVariableReferenceExpression("builder"), "ToString"));
-            whereCS.TrueStatements.Add(sss);
+            whereCS.TrueStatements.Add(assignCmdText);
             mem.Statements.Add(whereCS);
             // open connection
             CodeMethodInvokeExpression exp = new CodeMethodInvokeExpression(
@@ -256,18 +256,18 @@ namespace Minonex.ORM.Service
             CodeExpression readExp = new CodeMethodInvokeExpression(new CodeVariableReferenceExpression("reader"), "Read", new CodeExpression[] { });
             condStat.Condition = readExp;
             // ***** object value <entity>=new Entity();
-            CodeObjectCreateExpression code01 = new CodeObjectCreateExpression(meta.EntityType);
-            CodeVariableDeclarationStatement code02 = new CodeVariableDeclarationStatement(meta.EntityType, s, code01);
-            condStat.TrueStatements.Add(code02);
+            CodeObjectCreateExpression createEntity = new CodeObjectCreateExpression(meta.EntityType);
+            CodeVariableDeclarationStatement entityDeclaration = new CodeVariableDeclarationStatement(meta.EntityType, entityName, createEntity);
+            condStat.TrueStatements.Add(entityDeclaration);
             // 读取对象
-            CodeStatement[] cs = GenerateReadEntity(s);
+            CodeStatement[] cs = GenerateReadEntity(entityName);
             foreach (CodeStatement cstat in cs)
             {
                 condStat.TrueStatements.Add(cstat);
             }
             // entitylist.add(entity)
             CodeExpression addTheRow = new CodeMethodInvokeExpression(
-                new CodeMethodReferenceExpression(new CodeVariableReferenceExpression(entityListName), "Add"), new CodeVariableReferenceExpression(s));
+                new CodeMethodReferenceExpression(new CodeVariableReferenceExpression(entityListName), "Add"), new CodeVariableReferenceExpression(entityName));
             condStat.TrueStatements.Add(addTheRow);
             // goto JumpTolabel;
             CodeGotoStatement cgs = new CodeGotoStatement("JumpToLabel");
@@ -304,8 +304,8 @@ namespace Minonex.ORM.Service
             mem.Name = "QueryObjectsWithSql";
             mem.Attributes = MemberAttributes.Public | MemberAttributes.Override;
             mem.ReturnType = new CodeTypeReference(returnTypeName);
-            string s = meta.ClassName; string s2 = s[0].ToString().ToLower(); s = s.Remove(0, 1); s = s2 + s;
-            string entityListName = s + "EntityList";
+            string entityName = meta.ClassName; string firstLetter = entityName[0].ToString().ToLower(); entityName = entityName.Remove(0, 1); entityName = firstLetter + entityName;
+            string entityListName = entityName + "EntityList";
             // parameters
             mem.Parameters.Add(new CodeParameterDeclarationExpression("System.String", "cmdText"));
             mem.Parameters.Add(new CodeParameterDeclarationExpression("Minonex.Data.QueryParameterCollection", "qpc"));
@@ -335,18 +335,18 @@ namespace Minonex.ORM.Service
             CodeExpression readExp = new CodeMethodInvokeExpression(new CodeVariableReferenceExpression("reader"), "Read", new CodeExpression[] { });
             condStat.Condition = readExp;
             // ***** object value <entity>=new Entity();
-            CodeObjectCreateExpression code01 = new CodeObjectCreateExpression(meta.EntityType);
-            CodeVariableDeclarationStatement code02 = new CodeVariableDeclarationStatement(meta.EntityType, s, code01);
-            condStat.TrueStatements.Add(code02);
+            CodeObjectCreateExpression createEntity = new CodeObjectCreateExpression(meta.EntityType);
+            CodeVariableDeclarationStatement entityDeclaration = new CodeVariableDeclarationStatement(meta.EntityType, entityName, createEntity);
+            condStat.TrueStatements.Add(entityDeclaration);
             // 读取对象
-            CodeStatement[] cs = GenerateReadEntity(s);
+            CodeStatement[] cs = GenerateReadEntity(entityName);
             foreach (CodeStatement cstat in cs)
             {
                 condStat.TrueStatements.Add(cstat);
             }
             // entitylist.add(entity)
             CodeExpression addTheRow = new CodeMethodInvokeExpression(
-                new CodeMethodReferenceExpression(new CodeVariableReferenceExpression(entityListName), "Add"), new CodeVariableReferenceExpression(s));
+                new CodeMethodReferenceExpression(new CodeVariableReferenceExpression(entityListName), "Add"), new CodeVariableReferenceExpression(entityName));
             condStat.TrueStatements.Add(addTheRow);
             // goto JumpTolabel;
             CodeGotoStatement cgs = new CodeGotoStatement("JumpToLabel");

@@ -29,8 +29,7 @@ namespace Minonex.ORM.Service
             entityName = first + entityName;
             method.Parameters.Add(new CodeParameterDeclarationExpression(meta.EntityType, entityName));
 
-            CodeSnippetStatement statement1 =new CodeSnippetStatement("System.Type childType = typeof(K);");
-            method.Statements.Add(statement1);
+            method.Statements.Add(new CodeSnippetStatement("System.Type childType = typeof(K);"));
 
             foreach (string name in meta.SubObjects)
             {
@@ -106,18 +105,18 @@ namespace Minonex.ORM.Service
                         // This emitted loop points each loaded child back at the parent. It runs
                         // only for the first reference on the child type whose type is this
                         // entity, because of the break below.
-                        string snols = @" 
+                        string backLink = @" 
             foreach (<%=SubType%> m_<%=SubType%> in <%=entityName%>.<%=SubList%>)
             {
                 m_<%=SubType%>.<%=ReferenceObject%> = <%=entityName%>;
             }";
-                        snols = snols.Replace("<%=SubType%>", submeta.ClassName);
-                        snols = snols.Replace("<%=entityName%>", entityName);
-                        snols = snols.Replace("<%=SubList%>", name);
-                        snols = snols.Replace("<%=ReferenceObject%>", sub);
+                        backLink = backLink.Replace("<%=SubType%>", submeta.ClassName);
+                        backLink = backLink.Replace("<%=entityName%>", entityName);
+                        backLink = backLink.Replace("<%=SubList%>", name);
+                        backLink = backLink.Replace("<%=ReferenceObject%>", sub);
 
-                        CodeSnippetStatement snolsStatement = new CodeSnippetStatement(snols);
-                        ifstatemnet.TrueStatements.Add(snolsStatement);
+                        CodeSnippetStatement backLinkStatement = new CodeSnippetStatement(backLink);
+                        ifstatemnet.TrueStatements.Add(backLinkStatement);
 
                         break;
                     }
@@ -159,8 +158,8 @@ namespace Minonex.ORM.Service
             {
                 // The brace snippets give each manager variable its own block, so references of
                 // the same type can reuse the variable name.
-                CodeSnippetExpression ifs = new CodeSnippetExpression("            {");
-                method.Statements.Add(ifs);
+                CodeSnippetExpression openBrace = new CodeSnippetExpression("            {");
+                method.Statements.Add(openBrace);
 
                 FieldMetaData fm = meta.FieldMetaDatas[name];
                 //SQLXYPersistenceManager pm = new SQLXYPersistenceManager(pp);
@@ -184,8 +183,8 @@ namespace Minonex.ORM.Service
                 // whatever that call does to its argument.
                 method.Statements.Add(findExp);
 
-                CodeSnippetExpression ife = new CodeSnippetExpression("            }");
-                method.Statements.Add(ife);
+                CodeSnippetExpression closeBrace = new CodeSnippetExpression("            }");
+                method.Statements.Add(closeBrace);
             }
             CodeMethodReturnStatement returnstatement = new CodeMethodReturnStatement(new CodePrimitiveExpression(true));
             method.Statements.Add(returnstatement);
@@ -263,8 +262,7 @@ namespace Minonex.ORM.Service
             entityName = first + entityName;
             method.Parameters.Add(new CodeParameterDeclarationExpression(meta.EntityType, entityName));
 
-            CodeSnippetStatement statement1 = new CodeSnippetStatement("System.Type refType = typeof(K);");
-            method.Statements.Add(statement1);
+            method.Statements.Add(new CodeSnippetStatement("System.Type refType = typeof(K);"));
 
 
             foreach (string name in meta.ReferenceObjects)
@@ -350,24 +348,24 @@ namespace Minonex.ORM.Service
 
                 if (fm.IsReferenceObject)
                 {
-                    CodeObjectCreateExpression callobj = new CodeObjectCreateExpression(fm.ReferenceType);
-                    CodeAssignStatement assdate1 = new CodeAssignStatement(new CodePropertyReferenceExpression(new CodeVariableReferenceExpression(entityName), fm.PropertyName), callobj);
+                    CodeObjectCreateExpression createReference = new CodeObjectCreateExpression(fm.ReferenceType);
+                    CodeAssignStatement assignReference = new CodeAssignStatement(new CodePropertyReferenceExpression(new CodeVariableReferenceExpression(entityName), fm.PropertyName), createReference);
                     // The new referenced object is added outside the column check, so it is
                     // created even when the row has no foreign key column or the key is DBNull;
                     // only its key property assignment is guarded.
-                    method.Statements.Add(assdate1);
+                    method.Statements.Add(assignReference);
 
                     // The reference key is read from the ForeignKey column, not from ColumnName,
                     // and written to the referenced object's PrimaryKey property.
                     CodeIndexerExpression retVal = new CodeIndexerExpression(new CodeArgumentReferenceExpression("row"), new CodePrimitiveExpression(fm.ForeignKey));
-                    MetaData meta1 = MetaDataManager.GetMetadata(fm.ReferenceType);
+                    MetaData referenceMeta = MetaDataManager.GetMetadata(fm.ReferenceType);
 
                     // The cast targets the type of the referenced entity's first primary key
                     // property, so composite keys beyond the first are never filled from the row.
-                    CodeCastExpression cast = new CodeCastExpression(meta1.FieldMetaDatas[meta1.PrimaryKeys[0]].PropertyInfo.PropertyType, retVal);
-                    CodePropertyReferenceExpression exp1 = new CodePropertyReferenceExpression(new CodePropertyReferenceExpression(new CodeVariableReferenceExpression(entityName), fm.PropertyName), fm.PrimaryKey);
+                    CodeCastExpression cast = new CodeCastExpression(referenceMeta.FieldMetaDatas[referenceMeta.PrimaryKeys[0]].PropertyInfo.PropertyType, retVal);
+                    CodePropertyReferenceExpression keyProperty = new CodePropertyReferenceExpression(new CodePropertyReferenceExpression(new CodeVariableReferenceExpression(entityName), fm.PropertyName), fm.PrimaryKey);
 
-                    CodeAssignStatement assdate2 = null;
+                    CodeAssignStatement assignKey = null;
                     // The type test is on this entity's own property, not the referenced key's
                     // type, so the branch taken can differ from the cast target above.
                     if (fm.PropertyInfo.PropertyType == typeof(Decimal))
@@ -375,85 +373,85 @@ namespace Minonex.ORM.Service
                         // decimal, float and double are parsed from the value's string form, not
                         // unboxed. A direct cast would throw when the provider returns a different
                         // numeric type, such as a double column read into a decimal.
-                        string des1 = "decimal.Parse(row[\"" + fm.ForeignKey + "\"].ToString())";
-                        CodeSnippetExpression snieq1 = new CodeSnippetExpression(des1);
-                        assdate2 = new CodeAssignStatement(exp1, snieq1);
+                        string parseText = "decimal.Parse(row[\"" + fm.ForeignKey + "\"].ToString())";
+                        CodeSnippetExpression parseExpression = new CodeSnippetExpression(parseText);
+                        assignKey = new CodeAssignStatement(keyProperty, parseExpression);
                     }
                     else if (fm.PropertyInfo.PropertyType == typeof(float))
                     {
-                        string des1 = "float.Parse(row[\"" + fm.ForeignKey + "\"].ToString())";
-                        CodeSnippetExpression snieq1 = new CodeSnippetExpression(des1);
-                        assdate2 = new CodeAssignStatement(exp1, snieq1);
+                        string parseText = "float.Parse(row[\"" + fm.ForeignKey + "\"].ToString())";
+                        CodeSnippetExpression parseExpression = new CodeSnippetExpression(parseText);
+                        assignKey = new CodeAssignStatement(keyProperty, parseExpression);
                     }
                     else if (fm.PropertyInfo.PropertyType == typeof(double))
                     {
-                        string des1 = "double.Parse(row[\"" + fm.ForeignKey + "\"].ToString())";
-                        CodeSnippetExpression snieq1 = new CodeSnippetExpression(des1);
-                        assdate2 = new CodeAssignStatement(exp1, snieq1);
+                        string parseText = "double.Parse(row[\"" + fm.ForeignKey + "\"].ToString())";
+                        CodeSnippetExpression parseExpression = new CodeSnippetExpression(parseText);
+                        assignKey = new CodeAssignStatement(keyProperty, parseExpression);
                     }
                     else
                     {
-                        assdate2 = new CodeAssignStatement(exp1, cast);
+                        assignKey = new CodeAssignStatement(keyProperty, cast);
                     }
 
                     CodeConditionStatement ifcondition1 = new CodeConditionStatement();
                     // Every assignment sits behind a DBNull test, so empty columns leave the
                     // property at whatever value it already held.
                     ifcondition1.Condition = new CodeSnippetExpression("!(row[\"" + fm.ForeignKey + "\"] is DBNull)");
-                    ifcondition1.TrueStatements.Add(assdate2);
+                    ifcondition1.TrueStatements.Add(assignKey);
 
                     ifcondition.TrueStatements.Add(ifcondition1);
                 }
                 else
                 {
                     CodeIndexerExpression retVal = new CodeIndexerExpression(new CodeArgumentReferenceExpression("row"), new CodePrimitiveExpression(fm.ColumnName));
-                    CodePropertyReferenceExpression exp2 = new CodePropertyReferenceExpression(new CodeArgumentReferenceExpression(entityName), fm.PropertyName);
+                    CodePropertyReferenceExpression property = new CodePropertyReferenceExpression(new CodeArgumentReferenceExpression(entityName), fm.PropertyName);
                     CodeCastExpression cast = new CodeCastExpression(fm.PropertyInfo.PropertyType, retVal);
 
-                    CodeAssignStatement assdate = null;
+                    CodeAssignStatement assign = null;
                     if (fm.PropertyInfo.PropertyType == typeof(Decimal))
                     {
-                        string des1 = "decimal.Parse(row[\"" + fm.ColumnName + "\"].ToString())";
-                        CodeSnippetExpression snieq1 = new CodeSnippetExpression(des1);
-                        assdate = new CodeAssignStatement(exp2, snieq1);
+                        string parseText = "decimal.Parse(row[\"" + fm.ColumnName + "\"].ToString())";
+                        CodeSnippetExpression parseExpression = new CodeSnippetExpression(parseText);
+                        assign = new CodeAssignStatement(property, parseExpression);
                     }
                     else if (fm.PropertyInfo.PropertyType == typeof(float))
                     {
-                        string des1 = "float.Parse(row[\"" + fm.ColumnName + "\"].ToString())";
-                        CodeSnippetExpression snieq1 = new CodeSnippetExpression(des1);
-                        assdate = new CodeAssignStatement(exp2, snieq1);
+                        string parseText = "float.Parse(row[\"" + fm.ColumnName + "\"].ToString())";
+                        CodeSnippetExpression parseExpression = new CodeSnippetExpression(parseText);
+                        assign = new CodeAssignStatement(property, parseExpression);
                     }
                     else if (fm.PropertyInfo.PropertyType == typeof(double))
                     {
-                        string des1 = "double.Parse(row[\"" + fm.ColumnName + "\"].ToString())";
-                        CodeSnippetExpression snieq1 = new CodeSnippetExpression(des1);
-                        assdate = new CodeAssignStatement(exp2, snieq1);
+                        string parseText = "double.Parse(row[\"" + fm.ColumnName + "\"].ToString())";
+                        CodeSnippetExpression parseExpression = new CodeSnippetExpression(parseText);
+                        assign = new CodeAssignStatement(property, parseExpression);
                     }
                     else if (fm.PropertyInfo.PropertyType == typeof(bool))
                     {
                         // bool and byte go through Convert because columns such as bit or small
                         // integers often come back boxed as another type, and an unboxing cast
                         // needs the exact type.
-                        string des1 = "Convert.ToBoolean(row[\"" + fm.ColumnName + "\"])";
-                        CodeSnippetExpression snieq1 = new CodeSnippetExpression(des1);
-                        assdate = new CodeAssignStatement(exp2, snieq1);
+                        string parseText = "Convert.ToBoolean(row[\"" + fm.ColumnName + "\"])";
+                        CodeSnippetExpression parseExpression = new CodeSnippetExpression(parseText);
+                        assign = new CodeAssignStatement(property, parseExpression);
                     }
                     else if (fm.PropertyInfo.PropertyType == typeof(byte))
                     {
-                        string des1 = "Convert.ToByte(row[\"" + fm.ColumnName + "\"])";
-                        CodeSnippetExpression snieq1 = new CodeSnippetExpression(des1);
-                        assdate = new CodeAssignStatement(exp2, snieq1);
+                        string parseText = "Convert.ToByte(row[\"" + fm.ColumnName + "\"])";
+                        CodeSnippetExpression parseExpression = new CodeSnippetExpression(parseText);
+                        assign = new CodeAssignStatement(property, parseExpression);
                     }
                     else
                     {
                         // Every other type is unboxed with a plain cast and throws
                         // InvalidCastException unless the boxed column value has exactly the
                         // property's type.
-                        assdate = new CodeAssignStatement(exp2, cast);
+                        assign = new CodeAssignStatement(property, cast);
                     }
                     CodeConditionStatement ifcondition1 = new CodeConditionStatement();
                     ifcondition1.Condition = new CodeSnippetExpression("!(row[\"" + fm.ColumnName + "\"] is DBNull)");
-                    ifcondition1.TrueStatements.Add(assdate);
+                    ifcondition1.TrueStatements.Add(assign);
 
                     ifcondition.TrueStatements.Add(ifcondition1);
                 }
