@@ -383,23 +383,23 @@ namespace Minonex.ORM.Service
                     // receives the back-link. The break skips any later matches.
                     if (fmd2.ReferenceType.Equals(meta.EntityType))
                     {
-                        string key = @" 
+                        string backLink = @" 
             foreach (<%=SubType%> m_<%=SubType%> in <%=entityName%>.<%=SubList%>)
             {
                 m_<%=SubType%>.<%=ReferenceObject%> = <%=entityName%>;
             }";
 
-                        key = key.Replace("<%=SubType%>", subMd.ClassName);
-                        key = key.Replace("<%=entityName%>", entityName);
+                        backLink = backLink.Replace("<%=SubType%>", subMd.ClassName);
+                        backLink = backLink.Replace("<%=entityName%>", entityName);
                         // The collection in the snippet is named by the field name, while the
                         // assignment above uses fmd.PropertyName. Both must resolve to the same
                         // member on the entity.
-                        key = key.Replace("<%=SubList%>", fieldName);
-                        key = key.Replace("<%=ReferenceObject%>", fieldName2);
+                        backLink = backLink.Replace("<%=SubList%>", fieldName);
+                        backLink = backLink.Replace("<%=ReferenceObject%>", fieldName2);
 
-                        CodeSnippetStatement snippt = new CodeSnippetStatement(key);
+                        CodeSnippetStatement backLinkStatement = new CodeSnippetStatement(backLink);
 
-                        cmm.Statements.Add(snippt);
+                        cmm.Statements.Add(backLinkStatement);
                         break;
                     }
                 }
@@ -410,9 +410,9 @@ namespace Minonex.ORM.Service
 
 
             //return true---
-            CodeMethodReturnStatement mrookResult = new CodeMethodReturnStatement(new CodePrimitiveExpression(true));
+            CodeMethodReturnStatement returnTrue = new CodeMethodReturnStatement(new CodePrimitiveExpression(true));
             // The generated method returns true even when the entity has no sub-objects.
-            cmm.Statements.Add(mrookResult);
+            cmm.Statements.Add(returnTrue);
 
             return cmm;
         }
@@ -520,20 +520,20 @@ namespace Minonex.ORM.Service
                     FieldMetaData fmd2 = subMd.FieldMetaDatas[fieldName2];
                     if (fmd2.ReferenceType.Equals(meta.EntityType))
                     {
-                        string key = @" 
+                        string backLink = @" 
             foreach (<%=SubType%> m_<%=SubType%> in <%=entityName%>.<%=SubList%>)
             {
                 m_<%=SubType%>.<%=ReferenceObject%> = <%=entityName%>;
             }";
 
-                        key = key.Replace("<%=SubType%>", subMd.ClassName);
-                        key = key.Replace("<%=entityName%>", entityName);
-                        key = key.Replace("<%=SubList%>", fieldName);
-                        key = key.Replace("<%=ReferenceObject%>", fieldName2);
+                        backLink = backLink.Replace("<%=SubType%>", subMd.ClassName);
+                        backLink = backLink.Replace("<%=entityName%>", entityName);
+                        backLink = backLink.Replace("<%=SubList%>", fieldName);
+                        backLink = backLink.Replace("<%=ReferenceObject%>", fieldName2);
 
-                        CodeSnippetStatement snippt = new CodeSnippetStatement(key);
+                        CodeSnippetStatement backLinkStatement = new CodeSnippetStatement(backLink);
 
-                        ccs.TrueStatements.Add(snippt);
+                        ccs.TrueStatements.Add(backLinkStatement);
                         break;
                     }
                 }
@@ -541,11 +541,11 @@ namespace Minonex.ORM.Service
                 //----------------------------
 
                 //return true---
-                CodeMethodReturnStatement mrookResult = new CodeMethodReturnStatement(new CodePrimitiveExpression(true));
+                CodeMethodReturnStatement returnTrue = new CodeMethodReturnStatement(new CodePrimitiveExpression(true));
 
                 // Returning inside the matching block means at most one child collection is loaded
                 // per call.
-                ccs.TrueStatements.Add(mrookResult);
+                ccs.TrueStatements.Add(returnTrue);
 
                 cmm.Statements.Add(ccs);
 

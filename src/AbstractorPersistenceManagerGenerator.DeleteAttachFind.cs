@@ -419,11 +419,11 @@ namespace Minonex.ORM.Service
                ifIsfind.TrueStatements.Add(st);
 
             method.Statements.Add(ifIsfind);
-            CodeMethodInvokeExpression invokeKnock=new CodeMethodInvokeExpression(
+            CodeMethodInvokeExpression invokeReaderClose=new CodeMethodInvokeExpression(
                 new CodeVariableReferenceExpression("reader"),
                 "Close"
                 );
-            method.Statements.Add(invokeKnock);
+            method.Statements.Add(invokeReaderClose);
             CodeConditionStatement ifAutoClose = new CodeConditionStatement();
             ifAutoClose.Condition = new CodeSnippetExpression("autoClose");
             CodeMethodInvokeExpression invokeClose = new CodeMethodInvokeExpression(

@@ -13,9 +13,9 @@ namespace Minonex.ORM.Service {
     internal abstract partial class AbstractorPersistenceManagerGenerator: IPersistenceManagerGenerator {
 
         private CodeMemberMethod GenerateConvertToDataRow() {
-            CodeMemberMethod idCheckMethod = new CodeMemberMethod();
-            idCheckMethod.Name = "ConvertToDataRow";
-            idCheckMethod.Attributes = MemberAttributes.Public | MemberAttributes.Override;
+            CodeMemberMethod method = new CodeMemberMethod();
+            method.Name = "ConvertToDataRow";
+            method.Attributes = MemberAttributes.Public | MemberAttributes.Override;
             
             // The generated parameter name is the entity type name with its first letter
             // lower-cased, e.g. "Order" becomes "order". The same rule is used in IsExsist,
@@ -25,8 +25,8 @@ namespace Minonex.ORM.Service {
             string name = entityName[0].ToString().ToLower();
             entityName = entityName.Remove(0, 1);
             entityName = name + entityName;
-            idCheckMethod.Parameters.Add(new CodeParameterDeclarationExpression(meta.EntityType, entityName));
-            idCheckMethod.Parameters.Add(new CodeParameterDeclarationExpression("System.Data.DataRow", "row"));
+            method.Parameters.Add(new CodeParameterDeclarationExpression(meta.EntityType, entityName));
+            method.Parameters.Add(new CodeParameterDeclarationExpression("System.Data.DataRow", "row"));
             foreach (FieldMetaData fm in meta.FieldMetaDatas.Values) {
                 // Each field is written only when the row's table has a column of that name.
                 // Columns missing from the DataRow are skipped instead of making the indexer
@@ -53,8 +53,6 @@ namespace Minonex.ORM.Service {
                         // A reference field is stored through its foreign key column, not its own
                         // column name.
                         CodeIndexerExpression idxer = new CodeIndexerExpression(new CodeArgumentReferenceExpression("row"), new CodePrimitiveExpression(fm.ForeignKey));
-                        MetaData mdManager=MetaDataManager.GetMetadata(fm.ReferenceType);
-                        CodeCastExpression cast = new CodeCastExpression(mdManager.FieldMetaDatas[mdManager.PrimaryKeys[0]].PropertyInfo.PropertyType, idxer);
                         CodePropertyReferenceExpression getid = new CodePropertyReferenceExpression(
                             new CodePropertyReferenceExpression(
                                 new CodeVariableReferenceExpression(entityName),
@@ -81,17 +79,16 @@ namespace Minonex.ORM.Service {
                     else {
                         CodePropertyReferenceExpression prop = new CodePropertyReferenceExpression(new CodeArgumentReferenceExpression(entityName), fm.PropertyName);
                         CodeIndexerExpression idxer = new CodeIndexerExpression(new CodeArgumentReferenceExpression("row"), new CodePrimitiveExpression(fm.ColumnName));
-                        CodeCastExpression cast = new CodeCastExpression(fm.PropertyInfo.PropertyType, idxer);
                         CodeAssignStatement assign = new CodeAssignStatement(idxer, prop);
                         exsistCondition.TrueStatements.Add(assign);
                     }
                     // The column check is added only on this branch, so sub-object fields produce
                     // no statements in ConvertToDataRow.
-                    idCheckMethod.Statements.Add(exsistCondition);
+                    method.Statements.Add(exsistCondition);
                 }
 
             }
-            return idCheckMethod;
+            return method;
         }
 
         private CodeMemberMethod GenerateGetPersistenceManager() {
@@ -114,8 +111,8 @@ namespace Minonex.ORM.Service {
                 CodeConditionStatement condition = new CodeConditionStatement();
                 condition.Condition = new CodeSnippetExpression("typeName == \"" + subObjectType + "\"");
                 // The manager class name is the dbType text, then the type name, then
-                // "PersistenceManager". For example, a dbType "Sql" and a type "Order" give
-                // "SqlOrderPersistenceManager". A class with exactly that name has to exist when
+                // "PersistenceManager". For example, a dbType SQLSERVER and a type "Order" give
+                // "SQLSERVEROrderPersistenceManager". A class with exactly that name has to exist when
                 // the generated code compiles.
                 string sqlManagerType = this.dbType.ToString() + subObjectType + "PersistenceManager";
                 condition.TrueStatements.Add(new CodeSnippetExpression("return new " + sqlManagerType + "(this.pp,this.dao) as PersistenceManager<K>"));
@@ -263,8 +260,8 @@ namespace Minonex.ORM.Service {
 
                 if (!metaData.IsSubObject) {
                     if (metaData.IsReferenceObject) {
-                        MetaData mdManager = MetaDataManager.GetMetadata(metaData.ReferenceType);
-                        FieldMetaData idData = mdManager.FieldMetaDatas[mdManager.PrimaryKeys[0]];
+                        MetaData referenceMeta = MetaDataManager.GetMetadata(metaData.ReferenceType);
+                        FieldMetaData idData = referenceMeta.FieldMetaDatas[referenceMeta.PrimaryKeys[0]];
 							
 						CodeConditionStatement condition=new CodeConditionStatement();
 						condition.Condition=new CodeSnippetExpression("property==\""+metaData.PropertyName+"\"");
@@ -315,12 +312,11 @@ namespace Minonex.ORM.Service {
             entityName = name + entityName;
             method.Parameters.Add(new CodeParameterDeclarationExpression(meta.EntityType, entityName));
 
-            Type builder = typeof(StringBuilder);
 
             // The key starts with dbType, the entity name and "::", followed by "Name:value" for
             // each primary key with no separator between keys. For example, keys Id=5 and Line=2
-            // give "SqlOrder::Id:5Line:2".
-            CodeObjectCreateExpression createBuilder = new CodeObjectCreateExpression(builder, new CodePrimitiveExpression(this.dbType.ToString() + meta.EntityType.Name + "::"));
+            // give "SQLSERVEROrder::Id:5Line:2".
+            CodeObjectCreateExpression createBuilder = new CodeObjectCreateExpression(typeof(StringBuilder), new CodePrimitiveExpression(this.dbType.ToString() + meta.EntityType.Name + "::"));
 
             CodeVariableDeclarationStatement builderDeclare = new CodeVariableDeclarationStatement("System.Text.StringBuilder",
                             "builder", createBuilder);
@@ -338,7 +334,6 @@ namespace Minonex.ORM.Service {
 
                 CodePropertyReferenceExpression property = new CodePropertyReferenceExpression(new CodeArgumentReferenceExpression(entityName), metaData.PropertyName);
 						
-                Type type = metaData.PropertyInfo.PropertyType;
                 
 						
 
@@ -436,11 +431,11 @@ namespace Minonex.ORM.Service {
                         // The foreign key is read from the reader under the ForeignKey column
                         // name.
                         CodeIndexerExpression idxer = new CodeIndexerExpression(new CodeVariableReferenceExpression("reader"), new CodePrimitiveExpression(metaData.ForeignKey));
-                        MetaData mdManager = MetaDataManager.GetMetadata(metaData.ReferenceType);
+                        MetaData referenceMeta = MetaDataManager.GetMetadata(metaData.ReferenceType);
                         // The cast target is the referenced type's first primary key type, so only
                         // single-column foreign keys are filled. The parse branches below test the
                         // same key type.
-                        Type keyType = mdManager.FieldMetaDatas[mdManager.PrimaryKeys[0]].PropertyInfo.PropertyType;
+                        Type keyType = referenceMeta.FieldMetaDatas[referenceMeta.PrimaryKeys[0]].PropertyInfo.PropertyType;
                         CodeCastExpression cast = new CodeCastExpression(keyType, idxer);
                         CodePropertyReferenceExpression getID = new CodePropertyReferenceExpression(
                             new CodePropertyReferenceExpression(

@@ -75,7 +75,7 @@ namespace Minonex.ORM.Service
             iterStatement.Statements.Add(new CodeAssignStatement(new CodeVariableReferenceExpression("relationRole"), new CodeArrayIndexerExpression(new CodePropertyReferenceExpression(new CodeArgumentReferenceExpression("queryRole"), "RelationRoles"), new CodeVariableReferenceExpression("i"))));            
             
             //if(relationRole.IsReference&&isEntityCached==false){}
-            CodeConditionStatement conditionStatement1 = new CodeConditionStatement(new CodeBinaryOperatorExpression(new CodePropertyReferenceExpression(new CodeVariableReferenceExpression("relationRole"), "IsReference"),
+            CodeConditionStatement ifReferenceRole = new CodeConditionStatement(new CodeBinaryOperatorExpression(new CodePropertyReferenceExpression(new CodeVariableReferenceExpression("relationRole"), "IsReference"),
                                                                                                                 CodeBinaryOperatorType.BooleanAnd,
                                                                                                                 new CodeBinaryOperatorExpression(new CodeVariableReferenceExpression("isEntityCached"), 
                                                                                                                 CodeBinaryOperatorType.IdentityEquality, 
@@ -84,7 +84,7 @@ namespace Minonex.ORM.Service
             // Reference roles are skipped once the entity is cached, so a reused instance keeps
             // the references it already has. Child roles below are checked on every row, so each
             // joined row can add one more child.
-            iterStatement.Statements.Add(conditionStatement1);
+            iterStatement.Statements.Add(ifReferenceRole);
                         
             foreach (string rf in meta.ReferenceObjects)
             {
@@ -95,7 +95,7 @@ namespace Minonex.ORM.Service
                 //if(relationRole.PropertyInRealton==string.Format("{0}",rf))
                 CodeConditionStatement conditionStatementReference = new CodeConditionStatement(new CodeBinaryOperatorExpression(new CodePropertyReferenceExpression(new CodeVariableReferenceExpression("relationRole"), "PropertyInRealton"), CodeBinaryOperatorType.IdentityEquality, new CodePrimitiveExpression(rf)));
 
-                conditionStatement1.TrueStatements.Add(conditionStatementReference);
+                ifReferenceRole.TrueStatements.Add(conditionStatementReference);
 
                 // refpm and key are declared again in every generated branch. Each branch is its
                 // own if block, so the names do not clash in the emitted code.
@@ -127,28 +127,28 @@ namespace Minonex.ORM.Service
 
                 // Registration happens after the recursive PopulateEntity call, so the nested
                 // object is stored fully filled.
-                CodeConditionStatement stt = new CodeConditionStatement(new CodePropertyReferenceExpression(new CodeVariableReferenceExpression("relationRole"), "IsCached"));
-                stt.TrueStatements.Add(new CodeMethodInvokeExpression(new CodeMethodReferenceExpression(new CodeArgumentReferenceExpression("cachedTable"), "Add"), new CodeVariableReferenceExpression("key"), new CodeVariableReferenceExpression("referenceEntity")));
+                CodeConditionStatement ifCacheReference = new CodeConditionStatement(new CodePropertyReferenceExpression(new CodeVariableReferenceExpression("relationRole"), "IsCached"));
+                ifCacheReference.TrueStatements.Add(new CodeMethodInvokeExpression(new CodeMethodReferenceExpression(new CodeArgumentReferenceExpression("cachedTable"), "Add"), new CodeVariableReferenceExpression("key"), new CodeVariableReferenceExpression("referenceEntity")));
 
                 // The Add runs only in the branch where the key was not found, or where caching is
                 // off. Dictionary.Add throws on a duplicate key, so it must never run after a
                 // cache hit.
-                condStatement.FalseStatements.Add(stt);
+                condStatement.FalseStatements.Add(ifCacheReference);
 
                 // The reference is assigned whether it came from the cache or was newly built.
                 conditionStatementReference.TrueStatements.Add(new CodeAssignStatement(new CodePropertyReferenceExpression(new CodeArgumentReferenceExpression(parameter), rf), new CodeVariableReferenceExpression("referenceEntity")));
             }
 
             //if(relationRole.IsSub)
-            CodeConditionStatement conditionStatement2 = new CodeConditionStatement(new CodePropertyReferenceExpression(new CodeVariableReferenceExpression("relationRole"), "IsSub"));
-            iterStatement.Statements.Add(conditionStatement2);
+            CodeConditionStatement ifSubRole = new CodeConditionStatement(new CodePropertyReferenceExpression(new CodeVariableReferenceExpression("relationRole"), "IsSub"));
+            iterStatement.Statements.Add(ifSubRole);
             foreach (string Sub in meta.SubObjects)
             {
                 // Every name in SubObjects must also be a key in FieldMetaDatas.
                 FieldMetaData fieldMeta = meta.FieldMetaDatas[Sub];
                 //if(relationRole.PropertyInRealton==string.Format("{0}",Sub))
                 CodeConditionStatement conditionStatementReference = new CodeConditionStatement(new CodeBinaryOperatorExpression(new CodePropertyReferenceExpression(new CodeVariableReferenceExpression("relationRole"), "PropertyInRealton"), CodeBinaryOperatorType.IdentityEquality, new CodePrimitiveExpression(Sub)));
-                conditionStatement2.TrueStatements.Add(conditionStatementReference);
+                ifSubRole.TrueStatements.Add(conditionStatementReference);
                 // The child list is created only when it is null, so items added from earlier rows
                 // are kept.
                 CodeConditionStatement condStatementinit = new CodeConditionStatement(new CodeBinaryOperatorExpression(new CodePropertyReferenceExpression(new CodeArgumentReferenceExpression(parameter), Sub), CodeBinaryOperatorType.IdentityEquality, new CodePrimitiveExpression(null)));
@@ -173,15 +173,15 @@ namespace Minonex.ORM.Service
 
                 //递归执行关系装配
                 condStatement.FalseStatements.Add(new CodeMethodInvokeExpression(new CodeMethodReferenceExpression(new CodeVariableReferenceExpression("refpm"), "PopulateEntity"), new CodeArgumentReferenceExpression("cachedTable"), new CodeVariableReferenceExpression("subEntity"), new CodeArgumentReferenceExpression("reader"), new CodeVariableReferenceExpression("relationRole")));
-                CodeConditionStatement condstatement = new CodeConditionStatement(new CodePropertyReferenceExpression(new CodeVariableReferenceExpression("relationRole"), "IsCached"));
-                condstatement.TrueStatements.Add(new CodeMethodInvokeExpression(new CodeMethodReferenceExpression(new CodeArgumentReferenceExpression("cachedTable"), "Add"), new CodeVariableReferenceExpression("key"), new CodeVariableReferenceExpression("subEntity")));
-                condStatement.FalseStatements.Add(condstatement);
+                CodeConditionStatement ifCacheSub = new CodeConditionStatement(new CodePropertyReferenceExpression(new CodeVariableReferenceExpression("relationRole"), "IsCached"));
+                ifCacheSub.TrueStatements.Add(new CodeMethodInvokeExpression(new CodeMethodReferenceExpression(new CodeArgumentReferenceExpression("cachedTable"), "Add"), new CodeVariableReferenceExpression("key"), new CodeVariableReferenceExpression("subEntity")));
+                condStatement.FalseStatements.Add(ifCacheSub);
                 // A child that comes back in several joined rows, or from the cache, is added to
                 // the list only once. Contains depends on the child type's equality, which for a
                 // reused cached instance is reference identity.
-                CodeConditionStatement condstatement1 = new CodeConditionStatement(new CodeMethodInvokeExpression(new CodeMethodReferenceExpression(new CodePropertyReferenceExpression(new CodeArgumentReferenceExpression(parameter), Sub), "Contains"), new CodeVariableReferenceExpression("subEntity")));
-                condstatement1.FalseStatements.Add(new CodeMethodInvokeExpression(new CodeMethodReferenceExpression(new CodePropertyReferenceExpression(new CodeArgumentReferenceExpression(parameter), Sub), "Add"), new CodeVariableReferenceExpression("subEntity")));
-                conditionStatementReference.TrueStatements.Add(condstatement1);
+                CodeConditionStatement ifContainsSub = new CodeConditionStatement(new CodeMethodInvokeExpression(new CodeMethodReferenceExpression(new CodePropertyReferenceExpression(new CodeArgumentReferenceExpression(parameter), Sub), "Contains"), new CodeVariableReferenceExpression("subEntity")));
+                ifContainsSub.FalseStatements.Add(new CodeMethodInvokeExpression(new CodeMethodReferenceExpression(new CodePropertyReferenceExpression(new CodeArgumentReferenceExpression(parameter), Sub), "Add"), new CodeVariableReferenceExpression("subEntity")));
+                conditionStatementReference.TrueStatements.Add(ifContainsSub);
             }
 
             //当前Entity装配

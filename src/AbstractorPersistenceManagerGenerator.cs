@@ -55,11 +55,8 @@ namespace Minonex.ORM.Service
 		
 		
 		CompilerParameters cmpparam=new CompilerParameters();
-		Type temType;	//dataset
-		temType=typeof(System.Data.DataSet);
-		cmpparam.ReferencedAssemblies.Add(temType.Assembly.Location);
-		temType=typeof(System.Data.IDataReader);
-		cmpparam.ReferencedAssemblies.Add(temType.Assembly.Location);
+		cmpparam.ReferencedAssemblies.Add(typeof(System.Data.DataSet).Assembly.Location);
+		cmpparam.ReferencedAssemblies.Add(typeof(System.Data.IDataReader).Assembly.Location);
 		cmpparam.ReferencedAssemblies.Add(meta.EntityType.Assembly.Location);
 		cmpparam.ReferencedAssemblies.Add("System.dll");
 		cmpparam.ReferencedAssemblies.Add("System.Xml.dll");
@@ -177,7 +174,7 @@ namespace Minonex.ORM.Service
 			classType.Name			=dbType.ToString()+meta.EntityType.Name+"PersistenceManager";
 			// The generated class derives from AbstractPersistenceManager closed over the entity
 			// type; the name combines database type and entity name, e.g. a database type
-			// "SqlServer" and entity "Order" give "SqlServerOrderPersistenceManager".
+			// SQLSERVER and entity "Order" give "SQLSERVEROrderPersistenceManager".
 			classType.BaseTypes.Add(new CodeTypeReference("AbstractPersistenceManager",new CodeTypeReference( meta.ClassName)));
 			
 			classType.Comments.Add(GeneratePersistenceManagerComment(meta.EntityType.Name));
@@ -287,7 +284,6 @@ namespace Minonex.ORM.Service
 				//ÃÌº”◊”¿‡
 				if(fm.IsSubObject)
 				{
-					string propertyName=fm.PropertyName;
 					// Child collections are registered in subMaps by property name and foreign
 					// key.
 					codeCon.Statements.Add(new CodeMethodInvokeExpression(
