@@ -49,20 +49,20 @@ namespace Minonex.ORM.Service
 
             method.Statements.Add(StrCmd);
 
-            SqlStruct s = null;
-            s = GetSqlGenerator().GenerateSql(meta.EntityType, OperationType.Insert, null);
-            string sqlString = s.SqlString;
+            SqlStruct sqlStruct = null;
+            sqlStruct = GetSqlGenerator().GenerateSql(meta.EntityType, OperationType.Insert, null);
+            string sqlString = sqlStruct.SqlString;
             //获取到sql语句，并且采用分号分割
             string[] sqlStrings = sqlString.Split(new char[] { ';' });
             CodeAssignStatement assignSqlText = new CodeAssignStatement(new CodeVariableReferenceExpression("cmdText"), new CodePrimitiveExpression(sqlStrings[0]));
             method.Statements.Add(assignSqlText);
-            CodeVariableDeclarationStatement qcp = new CodeVariableDeclarationStatement("Minonex.Data.QueryParameterCollection", "qpc", new CodeObjectCreateExpression("Minonex.Data.QueryParameterCollection"));
-            method.Statements.Add(qcp);
+            CodeVariableDeclarationStatement qpc = new CodeVariableDeclarationStatement("Minonex.Data.QueryParameterCollection", "qpc", new CodeObjectCreateExpression("Minonex.Data.QueryParameterCollection"));
+            method.Statements.Add(qpc);
             // Parameters are added in the order of s.ParamFields. Each FieldName must be a key in
             // meta.FieldMetaDatas or the lookup throws.
-            for (int i = 0; i < s.ParamFields.Length; i++)
+            for (int i = 0; i < sqlStruct.ParamFields.Length; i++)
             {
-                string paramFieldName = s.ParamFields[i].FieldName;
+                string paramFieldName = sqlStruct.ParamFields[i].FieldName;
                 FieldMetaData fm = meta.FieldMetaDatas[paramFieldName];
                 method.Statements.Add(AssignParameter(fm, entityName));
             }
@@ -112,14 +112,14 @@ namespace Minonex.ORM.Service
 
             FieldMetaData fmdAI = meta.FieldMetaDatas[meta.AutoIncreasePorperty];
 
-            // isChild is true only when the auto-increment property is also a primary key. Only
-            // then is the new key pushed down to the child collections.
-            bool isChild = false;
+            // isAutoIncreaseKey is true only when the auto-increment property is also a primary
+            // key. Only then is the new key pushed down to the child collections.
+            bool isAutoIncreaseKey = false;
             foreach (string str in meta.PrimaryKeys)
             {
                 if (str.Equals(fmdAI.PropertyName))
                 {
-                    isChild = true;
+                    isAutoIncreaseKey = true;
                     break;
                 }
             }
@@ -127,7 +127,7 @@ namespace Minonex.ORM.Service
             /*
              * 判断主键是否自动增长
              */
-            if (isChild)
+            if (isAutoIncreaseKey)
             {
                 foreach (string subObject in meta.SubObjects)
                 {
@@ -321,14 +321,14 @@ namespace Minonex.ORM.Service
                 {
                     CodeIndexerExpression indexerEx = new CodeIndexerExpression(new CodeVariableReferenceExpression("reader"), new CodePrimitiveExpression(fm.ColumnName));
                     CodeCastExpression castExpression = new CodeCastExpression(fm.PropertyInfo.PropertyType, indexerEx);
-                    CodePropertyReferenceExpression rurpe = new CodePropertyReferenceExpression(new CodeVariableReferenceExpression(entityName), fm.PropertyName);
+                    CodePropertyReferenceExpression property = new CodePropertyReferenceExpression(new CodeVariableReferenceExpression(entityName), fm.PropertyName);
                     CodeAssignStatement asstmt = null;
                     if (fm.PropertyInfo.PropertyType == typeof(decimal))
                     {
                         String statement = "decimal.Parse(reader[\"" + fm.ColumnName + "\"].ToString())";
                         CodeExpression expression = new CodeSnippetExpression(statement);
 
-                        asstmt = new CodeAssignStatement(rurpe, expression);
+                        asstmt = new CodeAssignStatement(property, expression);
 
                     }
                     else if (fm.PropertyInfo.PropertyType == typeof(float))
@@ -336,14 +336,14 @@ namespace Minonex.ORM.Service
                         String statement = "float.Parse(reader[\"" + fm.ColumnName + "\"].ToString())";
                         CodeExpression expression = new CodeSnippetExpression(statement);
 
-                        asstmt = new CodeAssignStatement(rurpe, expression);
+                        asstmt = new CodeAssignStatement(property, expression);
                     }
                     else if (fm.PropertyInfo.PropertyType == typeof(double))
                     {
                         String statement = "double.Parse(reader[\"" + fm.ColumnName + "\"].ToString())";
                         CodeExpression expression = new CodeSnippetExpression(statement);
 
-                        asstmt = new CodeAssignStatement(rurpe, expression);
+                        asstmt = new CodeAssignStatement(property, expression);
 
                     }
                     else if (fm.PropertyInfo.PropertyType == typeof(short))
@@ -351,7 +351,7 @@ namespace Minonex.ORM.Service
                         String statement = "short.Parse(reader[\"" + fm.ColumnName + "\"].ToString())";
                         CodeExpression expression = new CodeSnippetExpression(statement);
 
-                        asstmt = new CodeAssignStatement(rurpe, expression);
+                        asstmt = new CodeAssignStatement(property, expression);
 
                     }
                     else if (fm.PropertyInfo.PropertyType == typeof(int))
@@ -359,7 +359,7 @@ namespace Minonex.ORM.Service
                         String statement = "int.Parse(reader[\"" + fm.ColumnName + "\"].ToString())";
                         CodeExpression expression = new CodeSnippetExpression(statement);
 
-                        asstmt = new CodeAssignStatement(rurpe, expression);
+                        asstmt = new CodeAssignStatement(property, expression);
 
                     }
                     else if (fm.PropertyInfo.PropertyType == typeof(long))
@@ -367,12 +367,12 @@ namespace Minonex.ORM.Service
                         String statement = "long.Parse(reader[\"" + fm.ColumnName + "\"].ToString())";
                         CodeExpression expression = new CodeSnippetExpression(statement);
 
-                        asstmt = new CodeAssignStatement(rurpe, expression);
+                        asstmt = new CodeAssignStatement(property, expression);
 
                     }
                     else
                     {
-                        asstmt = new CodeAssignStatement(rurpe, castExpression);
+                        asstmt = new CodeAssignStatement(property, castExpression);
                     }
                     // A bool column is read as a short and is true when greater than zero,
                     // matching the 1 or 0 written by AssignParameter. This replaces the plain cast
@@ -383,7 +383,7 @@ namespace Minonex.ORM.Service
                         String statement = "short.Parse(reader[\"" + fm.ColumnName + "\"].ToString())>0";
                         CodeExpression expression = new CodeSnippetExpression(statement);
 
-                        asstmt = new CodeAssignStatement(rurpe, expression);
+                        asstmt = new CodeAssignStatement(property, expression);
 
                     }
                     CodeConditionStatement cstmt = new CodeConditionStatement();

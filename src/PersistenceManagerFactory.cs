@@ -141,11 +141,11 @@ namespace Minonex.ORM.Service
                 {
                     MetaDataManager.Validate(entityType.Assembly);
 
-                    IPersistenceManagerGenerator oDbPerGanarator =
+                    IPersistenceManagerGenerator generator =
                        PersistenceManagerGeneratorFactory.Instance().
                         CreatePersistenceManagerGenerator(entityType, pp.DatabaseType);
 
-                    pmAssembly = assembly = oDbPerGanarator.GeneratorPersistenceManager();
+                    pmAssembly = assembly = generator.GeneratorPersistenceManager();
 
                 }
                 else
@@ -172,8 +172,8 @@ namespace Minonex.ORM.Service
 
             foreach (Type type in types)
             {
-                Type t1 = type.BaseType.GetGenericArguments()[0];
-                if (t1.Equals(entityType))
+                Type entityArgument = type.BaseType.GetGenericArguments()[0];
+                if (entityArgument.Equals(entityType))
                 {
 
                     return Activator.CreateInstance(type, pp);
@@ -198,8 +198,8 @@ namespace Minonex.ORM.Service
             foreach (Type type in types)
             {
 
-                Type t1 = type.BaseType.GetGenericArguments()[0];
-                if (t1.Equals(entityType))
+                Type entityArgument = type.BaseType.GetGenericArguments()[0];
+                if (entityArgument.Equals(entityType))
                 {
 
                     object[] argValues = { ApplicationConfiguration.DefaultDatabaseProperty, dao };

@@ -133,7 +133,6 @@ namespace Minonex.ORM.Service
 
             FieldMetaData auto = meta.FieldMetaDatas[meta.AutoIncreasePorperty];
 
-            CodePropertyReferenceExpression valueProperty = new CodePropertyReferenceExpression(new CodeArrayIndexerExpression(new CodeVariableReferenceExpression("qpc"), new CodePrimitiveExpression(autoincreaseIndex)), "Value");
             CodeAssignStatement assAutoIncreaseKey = new CodeAssignStatement(new CodePropertyReferenceExpression(new CodeArgumentReferenceExpression(entityName), auto.PropertyName), new CodeSnippetExpression("int.Parse(qpc[" + autoincreaseIndex.ToString() + "].Value.ToString())"));
 
             ifExp.TrueStatements.Add(assAutoIncreaseKey);
@@ -143,46 +142,45 @@ namespace Minonex.ORM.Service
             method.Statements.Add(ifExp);
 
 
-            bool flag1 = false;
+            bool isAutoIncreaseKey = false;
 
             foreach (string pk in meta.PrimaryKeys)
             {
                 if (pk.Equals(auto.PropertyName))
                 {
-                    flag1 = true;
+                    isAutoIncreaseKey = true;
                     break;
                 }
             }
 
-            if (flag1)
+            if (isAutoIncreaseKey)
             {
                 foreach (string subobject in meta.SubObjects)
                 {
                     FieldMetaData fmd = meta.FieldMetaDatas[subobject];
 
-                    MetaData m = MetaDataManager.GetMetadata(meta.FieldMetaDatas[subobject].SubObjectType);
+                    MetaData subMeta = MetaDataManager.GetMetadata(meta.FieldMetaDatas[subobject].SubObjectType);
 
-                    bool flag2 = false;
+                    bool hasRelated = false;
 
                     //看是否包含了持久对象的引用
-                    foreach (string referenceObject in m.ReferenceObjects)
+                    foreach (string referenceObject in subMeta.ReferenceObjects)
                     {
-                        if (m.FieldMetaDatas[referenceObject].ColumnName == fmd.ForeignKey)
+                        if (subMeta.FieldMetaDatas[referenceObject].ColumnName == fmd.ForeignKey)
                         {
-                            flag2 = true;
+                            hasRelated = true;
                         }
                     }
-                    if (!flag2)
+                    if (!hasRelated)
                     {
-                        foreach (var item in m.FieldMetaDatas.Values)
+                        foreach (var item in subMeta.FieldMetaDatas.Values)
                         {
                             if (item.ColumnName == fmd.ForeignKey)
                             {
-                                string primaryField = item.PropertyName;
-                                CodeConditionStatement cond1 = new CodeConditionStatement();
-                                cond1.Condition = new CodeSnippetExpression("object.Equals(" + entityName + "." + subobject + ",null)");
-                                cond1.TrueStatements.Add(new CodeSnippetStatement("\t\t\t\t    " + entityName + "." + subobject + "=new EntityList<" + fmd.SubObjectType.Name + ">();"));
-                                ifExp.TrueStatements.Add(cond1);
+                                CodeConditionStatement ifCollectionNull = new CodeConditionStatement();
+                                ifCollectionNull.Condition = new CodeSnippetExpression("object.Equals(" + entityName + "." + subobject + ",null)");
+                                ifCollectionNull.TrueStatements.Add(new CodeSnippetStatement("\t\t\t\t    " + entityName + "." + subobject + "=new EntityList<" + fmd.SubObjectType.Name + ">();"));
+                                ifExp.TrueStatements.Add(ifCollectionNull);
 
                                 CodeIterationStatement forBlock = new CodeIterationStatement();
 
