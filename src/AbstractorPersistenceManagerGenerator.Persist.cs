@@ -114,12 +114,12 @@ namespace Minonex.ORM.Service
                 // collections of the same child type can declare the same variable name.
                 foreach(string subobjProperty in meta.SubObjects)
                 {
-                    FieldMetaData fm2=meta.FieldMetaDatas[subobjProperty];
+                    FieldMetaData fm=meta.FieldMetaDatas[subobjProperty];
                     // The child manager type name follows the same convention as this one:
                     // database type, then entity type name, then "PersistenceManager".
                     string preManagerTypeName
-                    =dbType.ToString()+fm2.SubObjectType.Name+"PersistenceManager";
-                    string preManagerVariable="m_"+fm2.SubObjectType.Name;
+                    =dbType.ToString()+fm.SubObjectType.Name+"PersistenceManager";
+                    string preManagerVariable="m_"+fm.SubObjectType.Name;
                     statements.Add(new CodeSnippetStatement("\t\t\t\t" + "{"));
                     statements.Add(new CodeSnippetStatement("\t\t\t\t"
                         +preManagerTypeName+" "+
@@ -130,7 +130,7 @@ namespace Minonex.ORM.Service
                     loop.InitStatement
                     =new CodeVariableDeclarationStatement(typeof(System.Int32), "i", new CodePrimitiveExpression(0));
                     loop.TestExpression
-                        = new CodeSnippetExpression("i < " + entityName + "." + fm2.PropertyName + ".Count");
+                        = new CodeSnippetExpression("i < " + entityName + "." + fm.PropertyName + ".Count");
                     loop.IncrementStatement
                         = new CodeAssignStatement(
                             new CodeVariableReferenceExpression("i"),
@@ -139,7 +139,7 @@ namespace Minonex.ORM.Service
                         Add(new CodeSnippetStatement("    \t\t\t\t"+
                         preManagerVariable+"."+
                         "PersistNew("
-                        + entityName + "." +fm2.PropertyName +"[i]);"));
+                        + entityName + "." +fm.PropertyName +"[i]);"));
                     statements.Add(loop);
                     statements.Add(new CodeSnippetStatement("\t\t\t\t" + "}"));
                 }
@@ -153,10 +153,10 @@ namespace Minonex.ORM.Service
             // 对每一个引用对象，添加相应的PersistenceManager
             foreach (string referenceProperty in meta.ReferenceObjects)
             {
-                FieldMetaData fm2 = meta.FieldMetaDatas[referenceProperty];
+                FieldMetaData fm = meta.FieldMetaDatas[referenceProperty];
                 string preManagerTypeName
-                = dbType.ToString() + fm2.ReferenceType.Name + "PersistenceManager";
-                string preManagerVariable = "m_" + fm2.ReferenceType.Name;
+                = dbType.ToString() + fm.ReferenceType.Name + "PersistenceManager";
+                string preManagerVariable = "m_" + fm.ReferenceType.Name;
                 // Each reference is wrapped in its own braces, so the manager variable "m_<Type>"
                 // is scoped to one block. This lets two reference properties of the same type
                 // declare the same variable name.
@@ -168,7 +168,7 @@ namespace Minonex.ORM.Service
                 statements.Add(new CodeSnippetStatement("\t\t\t\t    " +
                     preManagerVariable + "." +
                     "PersistNew("
-                    + entityName + "." + fm2.PropertyName + ");"));
+                    + entityName + "." + fm.PropertyName + ");"));
                 statements.Add(new CodeSnippetStatement("\t\t\t\t" + "}"));
             }
             return statements;
@@ -373,10 +373,10 @@ namespace Minonex.ORM.Service
             // element, so the generated code updates existing children rather than inserting them.
             foreach (string subobjProperty in meta.SubObjects)
             {
-                FieldMetaData fm2 = meta.FieldMetaDatas[subobjProperty];
+                FieldMetaData fm = meta.FieldMetaDatas[subobjProperty];
                 string preManagerTypeName
-                = dbType.ToString() + fm2.SubObjectType.Name + "PersistenceManager";
-                string preManagerVariable = "m_" + fm2.SubObjectType.Name;
+                = dbType.ToString() + fm.SubObjectType.Name + "PersistenceManager";
+                string preManagerVariable = "m_" + fm.SubObjectType.Name;
                 statements.Add(new CodeSnippetStatement("\t\t\t\t" + "{"));
                 statements.Add(new CodeSnippetStatement("\t\t\t\t"
                     + preManagerTypeName + " " +
@@ -386,7 +386,7 @@ namespace Minonex.ORM.Service
                 loop.InitStatement
                 = new CodeVariableDeclarationStatement(typeof(System.Int32), "i", new CodePrimitiveExpression(0));
                 loop.TestExpression
-                    = new CodeSnippetExpression("i < " + entityName + "." + fm2.PropertyName + ".Count");
+                    = new CodeSnippetExpression("i < " + entityName + "." + fm.PropertyName + ".Count");
                 loop.IncrementStatement
                     = new CodeAssignStatement(
                         new CodeVariableReferenceExpression("i"),
@@ -394,7 +394,7 @@ namespace Minonex.ORM.Service
                 loop.Statements.
                     Add(new CodeSnippetStatement("    \t\t\t\t" +
                     preManagerVariable + ".Persist(" + entityName + "." +
-                    fm2.PropertyName + "[i]);"));
+                    fm.PropertyName + "[i]);"));
                 statements.Add(loop);
                 statements.Add(new CodeSnippetStatement("\t\t\t\t" + "}"));
             }
@@ -408,10 +408,10 @@ namespace Minonex.ORM.Service
             // stays local to its block.
             foreach (string referenceProperty in meta.ReferenceObjects)
             {
-                FieldMetaData fm2 = meta.FieldMetaDatas[referenceProperty];
+                FieldMetaData fm = meta.FieldMetaDatas[referenceProperty];
                 string preManagerTypeName
-                = dbType.ToString() + fm2.ReferenceType.Name + "PersistenceManager";
-                string preManagerVariable = "m_" + fm2.ReferenceType.Name;
+                = dbType.ToString() + fm.ReferenceType.Name + "PersistenceManager";
+                string preManagerVariable = "m_" + fm.ReferenceType.Name;
                 statements.Add(new CodeSnippetStatement("\t\t\t\t" + "{"));
                 statements.Add(new CodeSnippetStatement("\t\t\t\t    "
                     + preManagerTypeName + " " +
@@ -419,7 +419,7 @@ namespace Minonex.ORM.Service
                 statements.Add(new CodeSnippetStatement("\t\t\t\t    " + preManagerVariable + ".AutoClose = this.autoClose;"));
                 statements.Add(new CodeSnippetStatement("\t\t\t\t    " +
                     preManagerVariable + "." + "Persist" + "("
-                    + entityName + "." + fm2.PropertyName + ");"));
+                    + entityName + "." + fm.PropertyName + ");"));
                 statements.Add(new CodeSnippetStatement("\t\t\t\t" + "}"));
             }
             return statements;

@@ -394,13 +394,13 @@ namespace Minonex.ORM.Service
                         assignKey = new CodeAssignStatement(keyProperty, cast);
                     }
 
-                    CodeConditionStatement ifcondition1 = new CodeConditionStatement();
+                    CodeConditionStatement ifNotNull = new CodeConditionStatement();
                     // Every assignment sits behind a DBNull test, so empty columns leave the
                     // property at whatever value it already held.
-                    ifcondition1.Condition = new CodeSnippetExpression("!(row[\"" + fm.ForeignKey + "\"] is DBNull)");
-                    ifcondition1.TrueStatements.Add(assignKey);
+                    ifNotNull.Condition = new CodeSnippetExpression("!(row[\"" + fm.ForeignKey + "\"] is DBNull)");
+                    ifNotNull.TrueStatements.Add(assignKey);
 
-                    ifcondition.TrueStatements.Add(ifcondition1);
+                    ifcondition.TrueStatements.Add(ifNotNull);
                 }
                 else
                 {
@@ -449,11 +449,11 @@ namespace Minonex.ORM.Service
                         // property's type.
                         assign = new CodeAssignStatement(property, cast);
                     }
-                    CodeConditionStatement ifcondition1 = new CodeConditionStatement();
-                    ifcondition1.Condition = new CodeSnippetExpression("!(row[\"" + fm.ColumnName + "\"] is DBNull)");
-                    ifcondition1.TrueStatements.Add(assign);
+                    CodeConditionStatement ifNotNull = new CodeConditionStatement();
+                    ifNotNull.Condition = new CodeSnippetExpression("!(row[\"" + fm.ColumnName + "\"] is DBNull)");
+                    ifNotNull.TrueStatements.Add(assign);
 
-                    ifcondition.TrueStatements.Add(ifcondition1);
+                    ifcondition.TrueStatements.Add(ifNotNull);
                 }
 
                 method.Statements.Add(ifcondition);

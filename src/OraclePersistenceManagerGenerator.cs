@@ -76,13 +76,13 @@ namespace Minonex.ORM.Service
                 new CodeTypeReference("System.Boolean"),
                 "flag", methodInvokeExpression);
             method.Statements.Add(flag);
-            CodeConditionStatement condition0 = new CodeConditionStatement();
-            condition0.Condition = new CodeVariableReferenceExpression("flag");
+            CodeConditionStatement ifInserted = new CodeConditionStatement();
+            ifInserted.Condition = new CodeVariableReferenceExpression("flag");
             // The key query runs only when the insert reported success, so a failed insert leaves
             // the key property unchanged.
             assignSqlText = new CodeAssignStatement(new CodeVariableReferenceExpression("cmdText"), new CodePrimitiveExpression(sqlStrings[1]));
 
-            condition0.TrueStatements.Add(assignSqlText);
+            ifInserted.TrueStatements.Add(assignSqlText);
 
 
             methodInvokeExpression = new CodeMethodInvokeExpression(
@@ -93,7 +93,7 @@ namespace Minonex.ORM.Service
             CodeAssignStatement assignAutoIncrease = new CodeAssignStatement(
                 new CodePropertyReferenceExpression(new CodeVariableReferenceExpression(entityName), meta.AutoIncreasePorperty), new CodeMethodInvokeExpression(new CodeTypeReferenceExpression("Convert"), "To" + Type.GetTypeCode(meta.FieldMetaDatas[meta.AutoIncreasePorperty].PropertyInfo.PropertyType), methodInvokeExpression));
 
-            condition0.TrueStatements.Add(assignAutoIncrease);
+            ifInserted.TrueStatements.Add(assignAutoIncrease);
 
             /*
              * 加入缓存
@@ -156,12 +156,12 @@ namespace Minonex.ORM.Service
                         {
                             if (subfmd.ColumnName == subObjectfmd.ForeignKey)
                             {
-                                CodeConditionStatement condition1 = new CodeConditionStatement();
-                                condition1.Condition = new CodeSnippetExpression("object.Equals("+entityName+"." + subObject+ ",null)");
+                                CodeConditionStatement ifCollectionNull = new CodeConditionStatement();
+                                ifCollectionNull.Condition = new CodeSnippetExpression("object.Equals("+entityName+"." + subObject+ ",null)");
                                 // A null collection is replaced by an empty EntityList, so the
                                 // loop after it runs zero times instead of throwing.
-                                condition1.TrueStatements.Add(new CodeSnippetStatement("\t\t\t\t    " + entityName + "." + subObject + "=new EntityList<" + subObjectfmd.SubObjectType.Name + ">();"));
-                                condition0.TrueStatements.Add(condition1);
+                                ifCollectionNull.TrueStatements.Add(new CodeSnippetStatement("\t\t\t\t    " + entityName + "." + subObject + "=new EntityList<" + subObjectfmd.SubObjectType.Name + ">();"));
+                                ifInserted.TrueStatements.Add(ifCollectionNull);
                                 CodeIterationStatement cis = new CodeIterationStatement();
                                 cis.InitStatement = new CodeVariableDeclarationStatement("System.Int32", "i", new CodePrimitiveExpression(0));
                                 cis.TestExpression = new CodeSnippetExpression("i < " + entityName + "." + subObject + ".Count");
@@ -169,7 +169,7 @@ namespace Minonex.ORM.Service
                                 // Sets the parent's new key on each child in the collection. The
                                 // children are only changed in memory here; nothing is inserted.
                                 cis.Statements.Add(new CodeSnippetStatement("\t\t\t\t\t" + entityName + "." + subObject + "[i]." + subfmd.PropertyName + "=" + entityName + "." + meta.AutoIncreasePorperty + ";"));
-                                condition0.TrueStatements.Add(cis);
+                                ifInserted.TrueStatements.Add(cis);
                             }
                         }
                     }
@@ -177,8 +177,8 @@ namespace Minonex.ORM.Service
             }
             // Caching is added after the key and children are set and only runs when the insert
             // succeeded and IgnoreCache is false.
-            condition0.TrueStatements.Add(condition);
-            method.Statements.Add(condition0);
+            ifInserted.TrueStatements.Add(condition);
+            method.Statements.Add(ifInserted);
             CodeMethodReturnStatement returnStatement = new CodeMethodReturnStatement(new CodeVariableReferenceExpression("flag"));
             method.Statements.Add(returnStatement);
             #endregion
